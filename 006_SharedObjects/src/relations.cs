@@ -11,6 +11,9 @@ namespace SharedObjects
         public string ReferencingEntity =null;
         public string ReferencingAttribute =null;
         public string Name=null;
+        public string ReferencedAttribute =null;
+        public string ReferencedEntity =null;
+        public string Type =null;
         public static relation FromStruct(relationstruct rs)
         {
             relation r = new relation();

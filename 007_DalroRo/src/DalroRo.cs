@@ -4,6 +4,7 @@ using System.Collections;
 using System.Data;
 using System.Windows.Forms;
 using System.Xml;
+using SharedObjects;
 
 
 
@@ -369,7 +370,7 @@ namespace DalroRo
 			// 
 			this._xmlView.Dock = System.Windows.Forms.DockStyle.Fill;
 			this._xmlView.Font = new System.Drawing.Font("Verdana", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this._xmlView.IndentCharacter = XmlView.XmlView.IndentFormatting.Indent;
+			this._xmlView.IndentCharacter = XmlView.XmlView.IndentFormatting.Space;
 			this._xmlView.Indenting = 3;
 			this._xmlView.Location = new System.Drawing.Point(0, 0);
 			this._xmlView.Name = "_xmlView";
@@ -392,7 +393,7 @@ namespace DalroRo
 			// 
 			this._xmlViewResult.Dock = System.Windows.Forms.DockStyle.Fill;
 			this._xmlViewResult.Font = new System.Drawing.Font("Verdana", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-			this._xmlViewResult.IndentCharacter = XmlView.XmlView.IndentFormatting.Indent;
+			this._xmlViewResult.IndentCharacter = XmlView.XmlView.IndentFormatting.Space;
 			this._xmlViewResult.Indenting = 3;
 			this._xmlViewResult.Location = new System.Drawing.Point(0, 0);
 			this._xmlViewResult.Name = "_xmlViewResult";
@@ -426,15 +427,15 @@ namespace DalroRo
 			// 
 			// lb_filter
 			// 
-			this.lb_filter.DataSource = this.dataSet1;
-			this.lb_filter.DisplayMember = "tb_filter.Column1";
+			this.lb_filter.DataSource = this.dataTable3;
+			this.lb_filter.DisplayMember = "Column1";
 			this.lb_filter.FormattingEnabled = true;
 			this.lb_filter.HorizontalScrollbar = true;
 			this.lb_filter.Location = new System.Drawing.Point(96, 16);
 			this.lb_filter.Name = "lb_filter";
 			this.lb_filter.Size = new System.Drawing.Size(256, 69);
 			this.lb_filter.TabIndex = 4;
-			this.lb_filter.ValueMember = "tb_filter.Column2";
+			this.lb_filter.ValueMember = "Column2";
 			// 
 			// dataSet1
 			// 

@@ -13,7 +13,8 @@ using System.Collections.Generic;
 using System.Net; 
 using System.Web;
 using System.Web.Services.Protocols; 
-using DalroRo.CRMService;
+using ComToMSCRM.CrmServices;
+using SharedObjects;
 using DalroRo.WebMetaData;
 
 namespace DalroRo 
@@ -388,6 +389,7 @@ namespace DalroRo
 				}
 				
 				Guid letterid = (Guid)Iservice.Create(letter);
+				f_createletter = letterid.ToString();
 		
 
 
@@ -455,8 +457,8 @@ namespace DalroRo
 		{
             bool cache=false;
 			string filename = "metadata_full.xml";
-			XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(DalroRo.WebMetaData.Metadata));
-			DalroRo.WebMetaData.Metadata md = new DalroRo.WebMetaData.Metadata();
+			XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(Metadata));
+			Metadata md = new Metadata();
 			
 			Assembly myAssembly;
 			myAssembly = Assembly.GetExecutingAssembly();
@@ -495,7 +497,7 @@ namespace DalroRo
 			{
 				if(entity.IsCustomizable || lb_showall)
 				{
-					DalroRo.entity ent = new DalroRo.entity();
+					entity ent = new entity();
 					ent.Name = entity.Name;
 					ent.Displayname = entity.DisplayName;
 					ent.IsCustomEntity = entity.IsCustomEntity.ToString();
