@@ -42,8 +42,8 @@ namespace DalroRo
 		public string is_fetch = "";
 		private string IstrMSCRMServer =  "";
 		
-		private CrmService Iservice = new CrmService();
-		private MetadataService IMservice = new MetadataService();
+		protected CrmService Iservice = new CrmService();
+		protected MetadataService IMservice = new MetadataService();
 		
 		//------------------------------------------------------------------------------------------------
 		//------------------------------------------------------------------------------------------------
@@ -607,7 +607,7 @@ namespace DalroRo
 			}			
 			return list;
 		}
-		private string f_getAttributes(string as_xmlcolumns)
+		protected string f_getAttributes(string as_xmlcolumns)
 		{
 			string as_attrib = "";
 			DataSet xmlColumnsDS = new DataSet();

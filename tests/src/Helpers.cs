@@ -53,6 +53,51 @@ namespace Tests
 			return d;
 		}
 
+		public const string SettingsKey = "Software\\ALVORIA EDV-Systeme\\CRMMailMerge";
+
+		/// <summary>
+		/// Sets values of the program's settings key (HKLM, and HKCU for servername) for one test;
+		/// Dispose puts back what was there before.
+		/// </summary>
+		public class Settings : IDisposable
+		{
+			ArrayList undo = new ArrayList();
+
+			public Settings Set(Microsoft.Win32.RegistryKey hive, string name, string value)
+			{
+				Microsoft.Win32.RegistryKey k = hive.CreateSubKey(SettingsKey);
+				undo.Add(new object[] { hive, name, k.GetValue(name) });
+				k.SetValue(name, value);
+				return this;
+			}
+
+			public void Dispose()
+			{
+				undo.Reverse();
+				foreach (object[] u in undo)
+				{
+					Microsoft.Win32.RegistryKey k = ((Microsoft.Win32.RegistryKey)u[0]).CreateSubKey(SettingsKey);
+					if (u[2] == null) k.DeleteValue((string)u[1], false); else k.SetValue((string)u[1], u[2]);
+				}
+			}
+		}
+
+		/// <summary>
+		/// A fresh organisation and server folder (web.config copied from the program's), with the
+		/// settings pointing at them; returns the settings to dispose.
+		/// </summary>
+		public static Settings NewServer(string server, string local, out string folder)
+		{
+			NewOrg();
+			folder = Dir();
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "server", "web.config"), Path.Combine(folder, "web.config"));
+			Environment.SetEnvironmentVariable("SPS_STANDIN_ROOT", Dir());
+			return new Settings().Set(Microsoft.Win32.Registry.LocalMachine, "path", folder)
+				.Set(Microsoft.Win32.Registry.LocalMachine, "servername", server)
+				.Set(Microsoft.Win32.Registry.CurrentUser, "servername", server)
+				.Set(Microsoft.Win32.Registry.LocalMachine, "uselocalcommunication", local);
+		}
+
 		/// <summary>A fresh copy of the sample organisation for the CRM stand-in; returns its records file.</summary>
 		public static string NewOrg()
 		{

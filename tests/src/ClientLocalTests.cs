@@ -1,0 +1,334 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Web.Services.Protocols;
+using System.Windows.Forms;
+using System.Xml;
+using Microsoft.Win32;
+using SharedObjects;
+using Xunit;
+using Client = RemoteClient.CommunicateToMSCRM3;
+
+namespace Tests
+{
+	/// <summary>Every client call in local mode (uselocalcommunication), on the CRM and SharePoint stand-ins.</summary>
+	public class ClientLocalTests
+	{
+		const string Adventure = "30000000-0000-0000-0000-000000000001";
+
+		static XmlElement Record(string entity, string id)
+		{
+			XmlDocument d = new XmlDocument();
+			d.Load(Path.Combine(Environment.GetEnvironmentVariable("CRM_STANDIN_ROOT"), "localhost", "records.xml"));
+			foreach (XmlElement e in d.DocumentElement.SelectNodes(entity))
+			{
+				foreach (XmlAttribute a in e.Attributes) if (a.Name.EndsWith("id") && a.Value == id && !a.Name.Contains("regarding") && a.Name != "objectid") return e;
+			}
+			return null;
+		}
+
+		static XmlElement[] Records(string entity)
+		{
+			XmlDocument d = new XmlDocument();
+			d.Load(Path.Combine(Environment.GetEnvironmentVariable("CRM_STANDIN_ROOT"), "localhost", "records.xml"));
+			return d.DocumentElement.SelectNodes(entity).Cast<XmlElement>().ToArray();
+		}
+
+		[Fact]
+		public void R14_LocalModeRunsInProcess()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				Assert.True(c.LocalCommunication);
+				Assert.NotNull(H.Get(c, "commLocal"));
+				Assert.Null(H.Get(c, "commRemote"));
+			}
+		}
+
+		[Fact]
+		public void R2_ListsComeBack()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				ArrayList all = c.entities(true);
+				Assert.Contains(all.Cast<entity>(), e => e.Name == "businessunit");
+				Assert.Equal(all.Count, c.RealyAllEntities().Count);
+				ArrayList shown = c.entities(true, false);
+				Assert.DoesNotContain(shown.Cast<entity>(), e => e.Name == "businessunit");
+				Assert.Contains(shown.Cast<entity>(), e => e.Name == "activityparty");
+				ArrayList customizable = c.entities(false, false);
+				Assert.Contains(customizable.Cast<entity>(), e => e.Name == "activityparty");
+				Assert.DoesNotContain(c.entities(false, true).Cast<entity>(), e => e.Name == "activityparty");
+				Assert.Contains(c.entityattributes("account").Cast<entityattributes>(), a => a.Name == "industrycode" && a.l_picklist.Count == 2);
+				Assert.Contains(c.ListRelationShips("contact", true).Cast<relation>(), r => r.ReferencingAttribute == "accountid");
+				savedquery_list sq = (savedquery_list)Assert.Single(c.savedquery("account", "org"));
+				Assert.Equal("Active Accounts", sq.Name);
+				userquery_list uq = (userquery_list)Assert.Single(c.userquery("account"));
+				Assert.Equal("80000000-0000-0000-0000-000000000001", uq.userqueryid);
+				Assert.Empty(c.userquery("contact"));
+			}
+		}
+
+		[Fact]
+		public void R3_QueriesRun()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				string cols = "<columns><column>name</column></columns>";
+				Assert.Contains("Contoso", c.f_fetchxml_direct("<fetch><entity name='account'><attribute name='name'/></entity></fetch>"));
+				string byName = c.f_FetchXML("Blue", cols, "", "account", true, "name");
+				Assert.Contains("Blue Yonder", byName);
+				Assert.DoesNotContain("Contoso", byName);
+				Assert.Contains("Contoso", c.f_FetchXML("", cols, "<condition attribute='statecode' operator='eq' value='1'/>", "account", true, ""));
+				Assert.Contains("<c.fullname>Eva Gruber</c.fullname>", c.f_FetchXML_with_links("Adv", cols, "", "account", true, "name", true,
+					"<link-entity name='contact' from='accountid' to='accountid' alias='c'><attribute name='fullname'/></link-entity>"));
+				string me = c.f_Fetch_CurrentUser("<columns><column>fullname</column></columns>");
+				Assert.Equal("<resultset morerecords='0'><result><fullname>Anna Admin</fullname></result></resultset>", me);
+			}
+		}
+
+		[Fact]
+		public void R4_UserAndServer()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
+				Assert.Equal("localhost", c.ServerName);
+				Assert.Equal(1, c.f_GetEntityNumber("account"));
+				Assert.Equal(-1, c.f_GetEntityNumber("nothing"));
+				Assert.Equal("3.0", c.GetServerVersion());
+				Assert.Equal("3.0", c.pingWebServices());
+				Assert.True(c.IsServerReady());
+				c.ServerName = "nohost";
+				Assert.Equal("nohost", Registry.CurrentUser.OpenSubKey(H.SettingsKey).GetValue("servername"));
+				Assert.StartsWith("ERROR:", c.getuserid());
+			}
+		}
+
+		[Fact]
+		public void FailedLoginAndVersionMismatch()
+		{
+			string folder;
+			using (H.NewServer("nohost", "true", out folder))
+			{
+				ComToMSCRM.CommunicateToMSCRM3 comm = new ComToMSCRM.CommunicateToMSCRM3("80");
+				Assert.False(comm.LoginCorrect);
+				bool failed = false;
+				comm.OnLoginFailed += delegate { failed = true; };
+				Assert.ThrowsAny<Exception>(() => comm.pingWebServices());
+				Assert.True(failed);
+				string bu = "x";
+				int count = 5;
+				Assert.Equal(-1, comm.f_License_Count(ref bu, ref count));
+				Assert.Equal("", bu);
+				Assert.Equal(0, count);
+
+				File.WriteAllText(Path.Combine(folder, "web.config"), File.ReadAllText(Path.Combine(folder, "web.config")).Replace("value=\"3.0\"", "value=\"2.0\""));
+				Assert.Throws<ComToMSCRM.IncompatibleException>(() => new Client("80"));
+			}
+		}
+
+		[Fact]
+		public void R5_DocumentPropertiesAreKept()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				c.m2mExtraEntityfromDoc = "campaign";
+				c.MoreContactsfromDoc = "c1;c2";
+				c.MoreContactsTablesfromDoc = "t1";
+				Assert.Equal("campaign", c.m2mExtraEntityfromDoc);
+				Assert.Equal("c1;c2", c.MoreContactsfromDoc);
+				Assert.Equal("t1", c.MoreContactsTablesfromDoc);
+			}
+		}
+
+		[Fact]
+		public void R7_Activities()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				string doc = Path.Combine(folder, "letter.doc");
+				File.WriteAllText(doc, "content");
+				string letter = c.f_CreateActivity("Offer", "d", "account", Adventure, "letter", "", false, doc, true);
+				Assert.Equal("Offer", Record("letter", letter).GetAttribute("subject"));
+				Assert.Contains(Records("annotation"), n => n.GetAttribute("objectid") == letter && n.GetAttribute("filename") == "letter.doc");
+				Assert.Equal("", c.f_CreateActivity("x", "d", "account", Adventure, "phonecall", "", false, "", true));
+
+				string mail = c.f_CreateEmailActivity("Hello", "d", Adventure, "account", "", true, "", true, "info@adventure.example");
+				Assert.Equal("1", Record("email", mail).GetAttribute("statecode"));
+				Assert.Contains(Records("activityparty"), p => p.GetAttribute("activityid") == mail && p.GetAttribute("participationtypemask") == "2" && p.GetAttribute("addressused") == "info@adventure.example");
+				string fax = c.f_CreateFaxActivity("Fax", "d", Adventure, "account", "", false, "", false);
+				Assert.Equal("0", Record("fax", fax).GetAttribute("statecode"));
+				Assert.Contains(Records("activityparty"), p => p.GetAttribute("activityid") == fax && p.GetAttribute("participationtypemask") == "1" && p.GetAttribute("partyid") == Adventure);
+				string letter2 = c.f_CreateLetterActivity("L", "d", Adventure, "account", "", false, "", true);
+				Assert.NotNull(Record("letter", letter2));
+
+				Assert.Equal("", c.f_DeleteActivity(fax, "fax"));
+				Assert.Null(Record("fax", fax));
+				Assert.Contains("Does Not Exist", c.f_DeleteActivity(fax, "fax"));
+
+				c.f_campaign_status();
+				Assert.Equal("0", Record("campaignactivity", "60000000-0000-0000-0000-000000000001").GetAttribute("statecode"));
+				c.m2mExtraEntityfromDoc = "60000000-0000-0000-0000-000000000001";
+				c.f_campaign_status();
+				Assert.Equal("1", Record("campaignactivity", "60000000-0000-0000-0000-000000000001").GetAttribute("statecode"));
+			}
+		}
+
+		[Fact]
+		public void R8_Notes()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				string file = Path.Combine(folder, "a.txt");
+				File.WriteAllText(file, "abc");
+				string note = c.f_CreateNoteforActivity(Adventure, file, "account", "", "text");
+				XmlElement n = Record("annotation", note);
+				Assert.Equal(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("abc")), n.GetAttribute("documentbody"));
+				Assert.Equal("3", n.GetAttribute("filesize"));
+				string replaced = c.f_CreateNoteforActivity(Adventure, "", "account", note, "second");
+				Assert.Null(Record("annotation", note));
+				Assert.Equal("second", Record("annotation", replaced).GetAttribute("notetext"));
+				Assert.False(Record("annotation", replaced).HasAttribute("documentbody"));
+				c.f_UploadAttachment(file, "account", Adventure, replaced);
+				Assert.Equal("a.txt", Record("annotation", replaced).GetAttribute("filename"));
+				c.f_deleteNote(replaced);
+				Assert.Empty(Records("annotation"));
+			}
+		}
+
+		[Fact]
+		public void R9_FreeDocuments()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				string id = c.f_CreateFreeDocument("Contract", "body", "desc", "2026-01-01", "2036-01-01", "contracts", true, 2, "account", Adventure, "/docs/c.doc");
+				XmlElement d = Record("new_document", id);
+				Assert.Equal("1", d.GetAttribute("taxrelevant"));
+				Assert.Equal("2", d.GetAttribute("deleteorarchive"));
+				Assert.Equal(Adventure, d.GetAttribute("regardingobjectid"));
+				string r = c.f_GetFreeDocAttributes("<fetch><entity name='new_document'><attribute name='folder'/><filter><condition attribute='new_documentid' operator='eq' value='" + id + "'/></filter></entity></fetch>");
+				Assert.Equal("<resultset morerecords='0'><result><folder>contracts</folder></result></resultset>", r);
+			}
+		}
+
+		[Fact]
+		public void R10_TemplateFoldersAndFiles()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				Assert.Equal("", c.f_CreateDirectory("Letters\\Offers"));
+				Assert.Equal("", c.f_CreateDirectory("Letters\\Bills", true, ""));
+				Assert.Equal(new[] { "Bills", "Offers" }, c.f_GetDirectories("Letters"));
+				File.WriteAllText(Path.Combine(folder, "Templates", "Letters", "Offers", "o.dot"), "x");
+				Assert.Equal(new[] { "o.dot" }, c.f_GetFiles("Letters\\Offers", ""));
+				Assert.Equal("", c.f_DeleteFile("Letters\\Offers\\o.dot"));
+				Assert.NotEqual("", c.f_DeleteFile("Letters\\Offers\\o.dot"));
+				Assert.Equal("", c.f_DeleteDirectory("Letters\\Offers"));
+				Assert.Equal(new[] { "Bills" }, c.f_GetDirectories("Letters"));
+				Assert.NotEqual("", c.f_DeleteDirectory("Letters\\Offers"));
+			}
+		}
+
+		[Fact]
+		public void R11_SharePoint()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				Assert.Equal("false", c.f_UseSPS());
+				Assert.Equal("false", c.f_UseSPSforDocuments());
+				Assert.Equal("http://localhost/sites", c.f_GetSPSServerName());
+				Assert.Equal("templates", c.f_GetSPSTemplatesSite());
+				Assert.Equal("Templates", c.f_GetSPSTemplatesFolderName());
+				string site = c.f_GetSPSSite("account");
+				Assert.Equal("http://localhost/sites/account", site);
+				Assert.Equal(Adventure, c.f_GetSPSFolder("account", Adventure));
+				Assert.Equal(site + "/" + Adventure + "/o.doc", c.f_GetSPSSaveLocation("account", Adventure, "o.doc"));
+
+				Assert.Equal("", c.f_CreateDirectory(Adventure, false, site));
+				string file = Path.Combine(folder, "o.doc");
+				File.WriteAllText(file, "v1");
+				ArrayList names = new ArrayList(new[] { "Title" }), values = new ArrayList(new[] { "Offer" });
+				Assert.Equal("", c.f_UploadDocumentsToSharePoint(file, Adventure, names, values, false, site));
+				Assert.Equal(new[] { "o.doc" }, c.f_GetFiles(Adventure, site));
+				File.WriteAllText(file, "v2");
+				Assert.Contains("already exists", c.f_UploadDocumentsToSharePoint(file, Adventure, names, values, false, site));
+				string stored = ComToMSCRM.SharePoint.SiteStore.PathOf(site + "/" + Adventure + "/o.doc");
+				Assert.Equal("v1", File.ReadAllText(stored));
+				Assert.Equal("", c.f_UploadDocumentsToSharePoint(file, Adventure, names, values, true, site));
+				Assert.Equal("v2", File.ReadAllText(stored));
+				Assert.Contains("name=\"Title\" value=\"Offer\"", File.ReadAllText(stored + ".fields.xml"));
+			}
+		}
+
+		[Fact]
+		public void R12_Settings()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				Assert.Equal(folder, c.f_GetWebVerz());
+				Assert.Equal("new_document", c.f_GetWebConfigEntry("FreeDocumentEntity"));
+				Assert.Equal("", c.f_GetWebConfigEntry("missing"));
+				Assert.Equal(new[] { "Mr.", "Mrs.", "Dr." }, c.f_GetNamesToCut());
+				Assert.Equal(new[] { "&", "<", ">" }, c.f_GetReplaceSpecialChars());
+				Assert.Equal(new[] { "contact", "account" }, c.f_GetM2MList());
+				Assert.Equal("quotedetail", c.f_GetEntitiesExtra());
+				Assert.Equal("(Quote Product)", c.f_GetEntitiesExtraCurve());
+			}
+		}
+
+		[Fact]
+		public void R13_ErrorsAreShown()
+		{
+			string folder;
+			using (H.NewServer("localhost", "true", out folder))
+			{
+				Client c = new Client("80");
+				ArrayList msgs = new ArrayList();
+				XmlDocument d = new XmlDocument();
+				XmlNode detail = d.CreateElement("detail");
+				detail.InnerXml = "<error>bad fetch</error>";
+				H.Modal(delegate(Form f) { msgs.Add(H.MessageText(f)); f.Close(); }, delegate
+				{
+					c.f_Error(new SoapException("soap failed", SoapException.ServerFaultCode, "", detail), "p1", "p2", "Fehler");
+					c.f_Error(new Exception("plain failed"), "p1", "p2", "Fehler");
+				});
+				Assert.Equal(2, msgs.Count);
+				Assert.Contains("soap failed", (string)msgs[0]);
+				Assert.Contains("<error>bad fetch</error>", (string)msgs[0]);
+				Assert.StartsWith("Fehler\r\np1\r\np2\r\nplain failed", (string)msgs[1]);
+			}
+		}
+
+		[Fact]
+		public void R15_ConvertDateTime()
+		{
+			DateTime t = new DateTime(2024, 3, 5, 14, 7, 9);
+			Assert.Equal("2024-03-05T14:07:09", Client.ConvertDateTime(t).Value);
+			Assert.Equal("2024-03-05T14:07:09", RemoteClient.CommunicateToMSCRM3Remote.ConvertDateTime(t).Value);
+		}
+	}
+}
