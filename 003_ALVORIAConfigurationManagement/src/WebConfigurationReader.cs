@@ -31,5 +31,13 @@ namespace ALVORIA.ConfigurationManagement
             }
             return string.Empty;
         }
+        /// <summary>
+        /// a list setting, split at ';' (empty when missing)
+        /// </summary>
+        public static string[] GetList(string location, string inKey)
+        {
+            string value = GetEntry(location, inKey);
+            return value.Length == 0 ? new string[0] : value.Split(';');
+        }
     }
 }

@@ -103,8 +103,7 @@ namespace ComToMSCRM
 
 		private string[] f_GetList(string as_Name)
 		{
-			string value = f_GetWebConfigEntry(as_Name);
-			return value.Length == 0 ? new string[0] : value.Split(';');
+			return WebConfigurationReader.GetList(f_GetWebVerz(), as_Name);
 		}
 
 		public string[] f_GetNamesToCut() { return f_GetList("namestocut"); }

@@ -65,8 +65,13 @@ namespace Tests
 
 			public Settings Set(Microsoft.Win32.RegistryKey hive, string name, string value)
 			{
-				Microsoft.Win32.RegistryKey k = hive.CreateSubKey(SettingsKey);
-				undo.Add(new object[] { hive, name, k.GetValue(name) });
+				return Set(hive, SettingsKey, name, value);
+			}
+
+			public Settings Set(Microsoft.Win32.RegistryKey hive, string key, string name, string value)
+			{
+				Microsoft.Win32.RegistryKey k = hive.CreateSubKey(key);
+				undo.Add(new object[] { hive, name, k.GetValue(name), key });
 				k.SetValue(name, value);
 				return this;
 			}
@@ -76,7 +81,7 @@ namespace Tests
 				undo.Reverse();
 				foreach (object[] u in undo)
 				{
-					Microsoft.Win32.RegistryKey k = ((Microsoft.Win32.RegistryKey)u[0]).CreateSubKey(SettingsKey);
+					Microsoft.Win32.RegistryKey k = ((Microsoft.Win32.RegistryKey)u[0]).CreateSubKey((string)u[3]);
 					if (u[2] == null) k.DeleteValue((string)u[1], false); else k.SetValue((string)u[1], u[2]);
 				}
 			}

@@ -110,7 +110,7 @@ namespace ComToMSCRMOffLine.CrmDataProvider
                     }
                     catch { }
                     
-                    RegistryKey optionsKey = Registry.CurrentUser.OpenSubKey("Software\\" + registryRoot + "\\CRMMailMerge", true);
+                    RegistryKey optionsKey = Registry.LocalMachine.OpenSubKey("Software\\" + registryRoot + "\\CRMMailMerge", true);
                     if (optionsKey != null)
                     {
                         optionsKey.SetValue("sqlsyncts", lastSyncTSServer);
