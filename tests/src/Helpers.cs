@@ -73,6 +73,7 @@ namespace Tests
 				Microsoft.Win32.RegistryKey k = hive.CreateSubKey(key);
 				undo.Add(new object[] { hive, name, k.GetValue(name), key });
 				k.SetValue(name, value);
+				k.Close();
 				return this;
 			}
 
@@ -83,6 +84,7 @@ namespace Tests
 				{
 					Microsoft.Win32.RegistryKey k = ((Microsoft.Win32.RegistryKey)u[0]).CreateSubKey((string)u[3]);
 					if (u[2] == null) k.DeleteValue((string)u[1], false); else k.SetValue((string)u[1], u[2]);
+					k.Close();
 				}
 			}
 		}

@@ -1,0 +1,211 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Microsoft.Win32;
+using SharedObjects;
+using Xunit;
+using Client = RemoteClient.CommunicateToMSCRM3;
+
+namespace Tests
+{
+	/// <summary>RemoteServer.exe started as a process, with the settings pointing the client at it.</summary>
+	public class ServerProcess : IDisposable
+	{
+		public H.Settings Settings;
+		public string Folder;
+		public string Records;
+		public StringBuilder Output = new StringBuilder();
+		public Process Server;
+
+		public ServerProcess()
+		{
+			Start("localhost", false);
+		}
+
+		public static ServerProcess Started(string server, bool offline)
+		{
+			ServerProcess p = (ServerProcess)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(ServerProcess));
+			p.Output = new StringBuilder();
+			p.Start(server, offline);
+			return p;
+		}
+
+		void Start(string server, bool offline)
+		{
+			Settings = H.NewServer(server, "false", out Folder);
+			Records = Path.Combine(Environment.GetEnvironmentVariable("CRM_STANDIN_ROOT"), "localhost", "records.xml");
+			Settings.Set(Registry.LocalMachine, "tcpport", new TcpPortFree().Port.ToString());
+			if (offline) OfflineTests.Stores(Settings);
+			int web = OfflineTests.Serve("4", "CREATE VIEW accountnames AS SELECT name FROM account;");
+			Settings.Set(Registry.LocalMachine, "mscrmserver", "localhost:" + web).Set(Registry.LocalMachine, "https", "false")
+				.Set(Registry.LocalMachine, "sqlsyncts", "0").Set(Registry.LocalMachine, "offlineenabled", "false");
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RemoteServer.exe") + "\"" + (offline ? " offline" : ""));
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.RedirectStandardError = true;
+			Server = Process.Start(psi);
+			Server.OutputDataReceived += delegate(object s, DataReceivedEventArgs e) { lock (Output) Output.AppendLine(e.Data); };
+			Server.ErrorDataReceived += delegate(object s, DataReceivedEventArgs e) { lock (Output) Output.AppendLine(e.Data); };
+			Server.BeginOutputReadLine();
+			Server.BeginErrorReadLine();
+			for (int i = 0; i < 300 && !Server.HasExited && !Text.Contains("RemoteServer ready"); i++) Thread.Sleep(100);
+		}
+
+		/// <summary>
+		/// A settings value as the server process wrote it: Mono keeps the registry in files and
+		/// writes them a few seconds after a change, and this process caches what it read.
+		/// </summary>
+		public static string WrittenSetting(string name, string expected)
+		{
+			string file = "/etc/mono/registry/LocalMachine/software/alvoria edv-systeme/crmmailmerge/values.xml";
+			string value = null;
+			for (int i = 0; i < 100 && value != expected; i++)
+			{
+				System.Xml.XmlDocument d = new System.Xml.XmlDocument();
+				d.Load(file);
+				System.Xml.XmlNode n = d.SelectSingleNode("//value[@name='" + name + "']");
+				value = n == null ? null : n.InnerText;
+				if (value != expected) Thread.Sleep(100);
+			}
+			return value;
+		}
+
+		public string Text
+		{
+			get { lock (Output) return Output.ToString(); }
+		}
+
+		public void Dispose()
+		{
+			if (!Server.HasExited) Server.Kill();
+			Server.WaitForExit();
+			Settings.Dispose();
+		}
+	}
+
+	public class RemoteServerTests : IClassFixture<ServerProcess>
+	{
+		ServerProcess server;
+		const string Adventure = "30000000-0000-0000-0000-000000000001";
+
+		public RemoteServerTests(ServerProcess s)
+		{
+			server = s;
+		}
+
+		[Fact]
+		public void R1_ServerStartsOnline()
+		{
+			Assert.Contains("RemoteServer ready", server.Text);
+			Assert.Equal("true", ServerProcess.WrittenSetting("offlineenabled", "true"));
+			Client c = new Client("80");
+			Assert.False(c.LocalCommunication);
+			Assert.True(c.IsServerReady());
+			Assert.False(c.IsServerOffline);
+		}
+
+		[Fact]
+		public void R2_ListsComeThroughSharedMemory()
+		{
+			Client c = new Client("80");
+			Assert.Contains(c.entities(true).Cast<entity>(), e => e.Name == "businessunit");
+			Assert.DoesNotContain(c.entities(true, false).Cast<entity>(), e => e.Name == "businessunit");
+			Assert.Equal(c.entities(true).Count, c.RealyAllEntities().Count);
+			Assert.Contains(c.entityattributes("contact").Cast<entityattributes>(), a => a.Name == "parentcustomerid" && a.l_entity.Count == 2);
+			Assert.Contains(c.ListRelationShips("account", true).Cast<relation>(), r => r.ReferencingEntity == "contact");
+			Assert.Equal("Active Contacts", ((savedquery_list)Assert.Single(c.savedquery("contact", ""))).Name);
+			Assert.Equal("My Vienna Accounts", ((userquery_list)Assert.Single(c.userquery("account"))).Name);
+			Assert.Contains("entities/2", server.Text);
+		}
+
+		[Fact]
+		public void R3_QueriesRunOnTheServer()
+		{
+			Client c = new Client("80");
+			string cols = "<columns><column>name</column></columns>";
+			Assert.Contains("Contoso", c.f_fetchxml_direct("<fetch><entity name='account'><attribute name='name'/></entity></fetch>"));
+			Assert.DoesNotContain("Contoso", c.f_FetchXML("Adv", cols, "", "account", true, "name"));
+			Assert.Contains("<contact.fullname>Hans Huber</contact.fullname>", c.f_FetchXML_with_links("Blue", cols, "", "account", true, "name", true,
+				"<link-entity name='contact' from='accountid' to='accountid'><attribute name='fullname'/></link-entity>"));
+			Assert.Contains("Anna Admin", c.f_Fetch_CurrentUser("<columns><column>fullname</column></columns>"));
+		}
+
+		[Fact]
+		public void R4_UserAndServer()
+		{
+			Client c = new Client("80");
+			Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
+			Assert.Equal("localhost", c.ServerName);
+			Assert.Equal(2, c.f_GetEntityNumber("contact"));
+			Assert.Equal("3.0", c.GetServerVersion());
+			Assert.Equal("3.0", c.pingWebServices());
+			Assert.True(c.IsServerReady());
+			Assert.False(c.IsServerOffline);
+			c.ServerName = "localhost";
+			Assert.Equal("localhost", c.ServerName);
+		}
+
+		[Fact]
+		public void R6_LicenceCountIsCachedByTheServer()
+		{
+			// Bert is disabled after the start: the count the server cached at its start stays.
+			File.WriteAllText(server.Records, File.ReadAllText(server.Records).Replace("bert@example.org\" businessunitid=\"20000000-0000-0000-0000-000000000001\" isdisabled=\"0\"", "bert@example.org\" businessunitid=\"20000000-0000-0000-0000-000000000001\" isdisabled=\"1\""));
+			Assert.Contains("isdisabled=\"1\"", File.ReadAllText(server.Records).Split('\n')[3]);
+			Client c = new Client("80");
+			string bu = "";
+			int count = 0;
+			Assert.Equal(2, c.f_License_Count(ref bu, ref count));
+			Assert.Equal("Headquarters", bu);
+			Assert.Equal(2, count);
+		}
+
+		[Fact]
+		public void R7_ActivitiesOnTheServer()
+		{
+			Client c = new Client("80");
+			string letter = c.f_CreateActivity("Offer", "d", "account", Adventure, "letter", "", false, "", true);
+			string mail = c.f_CreateEmailActivity("Mail", "d", Adventure, "account", "", false, "", true, "a@b.example");
+			string fax = c.f_CreateFaxActivity("Fax", "d", Adventure, "account", "", false, "", true);
+			string letter2 = c.f_CreateLetterActivity("Letter", "d", Adventure, "account", "", false, "", true);
+			string records = File.ReadAllText(server.Records);
+			foreach (string id in new[] { letter, mail, fax, letter2 }) Assert.Contains("activityid=\"" + id + "\" statecode=\"0\"", records);
+			Assert.Equal("", c.f_DeleteActivity(fax, "fax"));
+			c.m2mExtraEntityfromDoc = "60000000-0000-0000-0000-000000000001";
+			c.f_campaign_status();
+			Assert.Contains("activityid=\"60000000-0000-0000-0000-000000000001\" subject=\"Spring mailing\" statecode=\"1\"", File.ReadAllText(server.Records));
+		}
+	}
+
+	public class ServerStartTests
+	{
+		[Fact]
+		public void StartWithoutCrmLoginIsRefused()
+		{
+			using (ServerProcess s = ServerProcess.Started("nohost", false))
+			{
+				Assert.True(s.Server.WaitForExit(20000));
+				Assert.NotEqual(0, s.Server.ExitCode);
+				Assert.Contains("Can not connect to MS CRM Server", s.Text);
+			}
+		}
+
+		[Fact]
+		public void O1_ServerStartsOffline()
+		{
+			using (ServerProcess s = ServerProcess.Started("localhost", true))
+			{
+				Assert.Contains("RemoteServer ready", s.Text);
+				Client c = new Client("80");
+				Assert.True(c.IsServerOffline);
+				Assert.Equal(new[] { "account", "contact", "systemuser" }, c.entities(false).Cast<entity>().Select(e => e.Name));
+				Assert.Equal("u1", c.getuserid());
+				Assert.Contains("Contoso", c.f_fetchxml_direct("<fetch><entity name='accountnames'><attribute name='name'/></entity></fetch>"));
+				Assert.Equal("4", ServerProcess.WrittenSetting("sqlsyncts", "4"));
+			}
+		}
+	}
+}
