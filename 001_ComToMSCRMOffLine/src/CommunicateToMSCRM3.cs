@@ -71,24 +71,27 @@ namespace ComToMSCRMOffLine
 			return r[column] == DBNull.Value ? null : r[column].ToString();
 		}
 
-		private ArrayList f_Entities(string sql, params object[] values)
+		/// <summary>
+		/// One object of type t per row; the columns are named as its properties.
+		/// </summary>
+		private static ArrayList f_Objects(Type t, DataTable table)
 		{
 			ArrayList list = new ArrayList();
-			foreach (DataRow r in connection.Metabase.ExecuteQuery(sql, values).Rows)
+			foreach (DataRow r in table.Rows)
 			{
-				entity e = new entity();
-				e.Name = Text(r, "Name");
-				e.Displayname = Text(r, "Displayname");
-				e.DisplayCollectionName = Text(r, "DisplayCollectionName");
-				e.IsCustomEntity = Text(r, "IsCustomEntity");
-				e.IsCustomizable = Text(r, "IsCustomizable");
-				e.ReportViewName = Text(r, "ReportViewName");
-				e.PrimaryField = Text(r, "PrimaryField");
-				e.PrimaryKey = Text(r, "PrimaryKey");
-				e.ObjectTypeCode = Text(r, "ObjectTypeCode");
-				list.Add(e);
+				object o = Activator.CreateInstance(t);
+				foreach (DataColumn c in table.Columns)
+				{
+					t.GetProperty(c.ColumnName).SetValue(o, Text(r, c.ColumnName), null);
+				}
+				list.Add(o);
 			}
 			return list;
+		}
+
+		private ArrayList f_Entities(string sql, params object[] values)
+		{
+			return f_Objects(typeof(entity), connection.Metabase.ExecuteQuery(sql, values));
 		}
 
 		public ArrayList entities(bool lb_showall)
@@ -109,26 +112,7 @@ namespace ComToMSCRMOffLine
 
 		public ArrayList entityattributes(string a_entity)
 		{
-			ArrayList list = new ArrayList();
-			foreach (DataRow r in connection.Metabase.ExecuteQuery("SELECT * FROM attribute WHERE EntityName = @p0 ORDER BY DisplayName", a_entity).Rows)
-			{
-				entityattributes a = new entityattributes();
-				a.EntityName = Text(r, "EntityName");
-				a.Name = Text(r, "Name");
-				a.Type = Text(r, "Type");
-				a.DisplayName = Text(r, "DisplayName");
-				a.Description = Text(r, "Description");
-				a.IsCustomField = Text(r, "IsCustomField");
-				a.RequiredLevel = Text(r, "RequiredLevel");
-				a.ValidForCreate = Text(r, "ValidForCreate");
-				a.ValidForRead = Text(r, "ValidForRead");
-				a.ValidForUpdate = Text(r, "ValidForUpdate");
-				a.DefaultValue = Text(r, "DefaultValue");
-				a.ReferencedAttribute = Text(r, "ReferencedAttribute");
-				a.ReferencingAttribute = Text(r, "ReferencingAttribute");
-				list.Add(a);
-			}
-			return list;
+			return f_Objects(typeof(entityattributes), connection.Metabase.ExecuteQuery("SELECT * FROM attribute WHERE EntityName = @p0 ORDER BY DisplayName", a_entity));
 		}
 
 		/// <summary>The system views of the entity (as_orgname is not needed offline).</summary>
@@ -137,14 +121,7 @@ namespace ComToMSCRMOffLine
 			ArrayList list = new ArrayList();
 			DataTable code = connection.Metabase.ExecuteQuery("SELECT ObjectTypeCode FROM entity WHERE Name = @p0", as_entity);
 			if (code.Rows.Count == 0) return list;
-			foreach (DataRow r in connection.Database.ExecuteQuery("SELECT name, layoutxml FROM savedquery WHERE returnedtypecode = @p0 ORDER BY name", code.Rows[0][0]).Rows)
-			{
-				savedquery_list sq = new savedquery_list();
-				sq.Name = Text(r, "name");
-				sq.LayoutXML = Text(r, "layoutxml");
-				list.Add(sq);
-			}
-			return list;
+			return f_Objects(typeof(savedquery_list), connection.Database.ExecuteQuery("SELECT name AS Name, layoutxml AS LayoutXML FROM savedquery WHERE returnedtypecode = @p0 ORDER BY name", code.Rows[0][0]));
 		}
 
 		public string f_fetchxml_direct(string as_fetchxml)

@@ -273,69 +273,55 @@ namespace ComToMSCRM
 		}
 
 		/// <summary>
-		/// Fills the fields that letters, e-mails and faxes share, like f_CreateLetterActivity; the
-		/// entity is the letter, email or fax object.
+		/// Fills a letter, email or fax like f_CreateLetterActivity does, creates it and, when
+		/// close is given, sets its state with that request; returns the id.
 		/// </summary>
-		private void f_FillActivity(object activity, string as_subject, string as_description, string RegardingGUID, string RegardingType, bool boolCloseActivity, bool ab_outgoing, string as_to)
+		private string f_SaveActivity(activitypointer activity, string as_subject, string as_description, string RegardingGUID, string RegardingType, bool ab_outgoing, string as_to, Request close)
 		{
 			string userguid = getuserid();
-			Lookup regarding = new Lookup();
-			regarding.Value = new Guid(RegardingGUID);
-			regarding.type = RegardingType;
-			Owner owner = new Owner();
-			owner.Value = new Guid(userguid);
-			owner.type = EntityName.systemuser.ToString();
-			CrmBoolean direction = new CrmBoolean();
-			direction.Value = ab_outgoing;
+			activity.subject = as_subject;
+			activity.description = as_description;
+			activity.regardingobjectid = new Lookup();
+			activity.regardingobjectid.Value = new Guid(RegardingGUID);
+			activity.regardingobjectid.type = RegardingType;
+			activity.ownerid = new Owner();
+			activity.ownerid.Value = new Guid(userguid);
+			activity.ownerid.type = EntityName.systemuser.ToString();
+			activity.directioncode = new CrmBoolean();
+			activity.directioncode.Value = ab_outgoing;
 			activityparty user = f_Party(EntityName.systemuser.ToString(), userguid);
 			activityparty other = f_Party(RegardingType, RegardingGUID);
 			other.addressused = as_to;
-			Type t = activity.GetType();
-			t.GetField("subject").SetValue(activity, as_subject);
-			t.GetField("description").SetValue(activity, as_description);
-			t.GetField("regardingobjectid").SetValue(activity, regarding);
-			t.GetField("ownerid").SetValue(activity, owner);
-			t.GetField("directioncode").SetValue(activity, direction);
-			t.GetField("from").SetValue(activity, new activityparty[] { ab_outgoing ? user : other });
-			t.GetField("to").SetValue(activity, new activityparty[] { ab_outgoing ? other : user });
-			if (boolCloseActivity)
+			activity.from = new activityparty[] { ab_outgoing ? user : other };
+			activity.to = new activityparty[] { ab_outgoing ? other : user };
+			if (close != null)
 			{
-				CrmDateTime end = new CrmDateTime();
-				end.Value = DateTime.Today.ToString("yyyy-MM-ddTHH:mm:ss");
-				t.GetField("actualend").SetValue(activity, end);
+				activity.actualend = new CrmDateTime();
+				activity.actualend.Value = DateTime.Today.ToString("yyyy-MM-ddTHH:mm:ss");
 			}
+			Guid id = Iservice.Create(activity);
+			if (close != null)
+			{
+				close.GetType().GetField("EntityId").SetValue(close, id);
+				Iservice.Execute(close);
+			}
+			return id.ToString();
 		}
 
 		public string f_CreateEmailActivity(string as_subject, string as_description, string RegardingGUID, string RegardingType, string as_location, bool boolCloseActivity, string strfilename, bool ab_outgoing, string as_to)
 		{
-			email mail = new email();
-			f_FillActivity(mail, as_subject, as_description, RegardingGUID, RegardingType, boolCloseActivity, ab_outgoing, as_to);
-			Guid id = Iservice.Create(mail);
-			if (boolCloseActivity)
-			{
-				SetStateEmailRequest req = new SetStateEmailRequest();
-				req.EntityId = id;
-				req.EmailState = EmailState.Completed;
-				req.EmailStatus = -1;
-				Iservice.Execute(req);
-			}
-			return id.ToString();
+			SetStateEmailRequest close = new SetStateEmailRequest();
+			close.EmailState = EmailState.Completed;
+			close.EmailStatus = -1;
+			return f_SaveActivity(new email(), as_subject, as_description, RegardingGUID, RegardingType, ab_outgoing, as_to, boolCloseActivity ? close : null);
 		}
 
 		public string f_CreateFaxActivity(string as_subject, string as_description, string RegardingGUID, string RegardingType, string as_location, bool boolCloseActivity, string strfilename, bool ab_outgoing)
 		{
-			fax fx = new fax();
-			f_FillActivity(fx, as_subject, as_description, RegardingGUID, RegardingType, boolCloseActivity, ab_outgoing, null);
-			Guid id = Iservice.Create(fx);
-			if (boolCloseActivity)
-			{
-				SetStateFaxRequest req = new SetStateFaxRequest();
-				req.EntityId = id;
-				req.FaxState = FaxState.Completed;
-				req.FaxStatus = -1;
-				Iservice.Execute(req);
-			}
-			return id.ToString();
+			SetStateFaxRequest close = new SetStateFaxRequest();
+			close.FaxState = FaxState.Completed;
+			close.FaxStatus = -1;
+			return f_SaveActivity(new fax(), as_subject, as_description, RegardingGUID, RegardingType, ab_outgoing, null, boolCloseActivity ? close : null);
 		}
 
 		/// <summary>

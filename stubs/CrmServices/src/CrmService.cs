@@ -36,7 +36,8 @@ namespace ComToMSCRM.CrmServices
 		public Lookup partyid;
 		public string addressused;
 	}
-	public class letter : BusinessEntity
+	/// <summary>The fields that letters, e-mails and faxes share.</summary>
+	public abstract class activitypointer : BusinessEntity
 	{
 		public Key activityid;
 		public string subject;
@@ -48,30 +49,9 @@ namespace ComToMSCRM.CrmServices
 		public activityparty[] to;
 		public CrmDateTime actualend;
 	}
-	public class email : BusinessEntity
-	{
-		public Key activityid;
-		public string subject;
-		public string description;
-		public Lookup regardingobjectid;
-		public Owner ownerid;
-		public CrmBoolean directioncode;
-		public activityparty[] from;
-		public activityparty[] to;
-		public CrmDateTime actualend;
-	}
-	public class fax : BusinessEntity
-	{
-		public Key activityid;
-		public string subject;
-		public string description;
-		public Lookup regardingobjectid;
-		public Owner ownerid;
-		public CrmBoolean directioncode;
-		public activityparty[] from;
-		public activityparty[] to;
-		public CrmDateTime actualend;
-	}
+	public class letter : activitypointer { }
+	public class email : activitypointer { }
+	public class fax : activitypointer { }
 	public class annotation : BusinessEntity
 	{
 		public Key annotationid;
