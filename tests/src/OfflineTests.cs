@@ -154,6 +154,12 @@ namespace Tests
 				Assert.Equal("<resultset morerecords='1'><result><name>Adventure Works</name></result><result><name>Blue Yonder</name></result></resultset>", page1);
 				Assert.Equal("<resultset morerecords='0'><result><name>Contoso</name></result></resultset>", page2);
 				Assert.Throws<ArgumentException>(() => d.Fetch("<fetch><entity name='account'><attribute name='name) FROM x --'/></entity></fetch>"));
+
+				// with a log folder each statement is written to its dpsql.log
+				string logDir = H.Dir();
+				string cs = (string)Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\MSCRMClient").GetValue("database");
+				ALVORIA.CrmDataProvider.CrmCommunication.GetProvider(cs, logDir).ExecuteQuery("SELECT name FROM account WHERE accountid = @p0", "a1");
+				Assert.Contains("SELECT name FROM account WHERE accountid = @p0", File.ReadAllText(Path.Combine(logDir, "dpsql.log")));
 			}
 		}
 
