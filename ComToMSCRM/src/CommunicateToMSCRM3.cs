@@ -136,7 +136,7 @@ namespace ComToMSCRM
 		public ArrayList entities(bool lb_showall, bool lb_entitiesonly)
 		{
 			ArrayList all = entities(true);
-			ArrayList list = entities(lb_showall);
+			ArrayList list = lb_showall ? all : entities(false);
 			ArrayList dontshow = new ArrayList(f_GetEntitiesDontShow());
 			ArrayList result = new ArrayList();
 			foreach (SharedObjects.entity e in list)
