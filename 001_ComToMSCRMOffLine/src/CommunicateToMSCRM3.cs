@@ -66,7 +66,7 @@ namespace ComToMSCRMOffLine
 			}
 		}
 
-		private static string Text(DataRow r, string column)
+		private static string f_Text(DataRow r, string column)
 		{
 			return r[column] == DBNull.Value ? null : r[column].ToString();
 		}
@@ -82,7 +82,7 @@ namespace ComToMSCRMOffLine
 				object o = Activator.CreateInstance(t);
 				foreach (DataColumn c in table.Columns)
 				{
-					t.GetProperty(c.ColumnName).SetValue(o, Text(r, c.ColumnName), null);
+					t.GetProperty(c.ColumnName).SetValue(o, f_Text(r, c.ColumnName), null);
 				}
 				list.Add(o);
 			}
@@ -105,8 +105,8 @@ namespace ComToMSCRMOffLine
 		/// </summary>
 		public ArrayList entities(bool lb_showall, bool lb_entitiesonly)
 		{
-			return f_Entities("SELECT * FROM entity WHERE ((IsCustomizable = 'True' OR @p0 = 1) AND ';' || @p1 || ';' NOT LIKE '%;' || Name || ';%')"
-				+ " OR (@p2 = 0 AND ';' || @p3 || ';' LIKE '%;' || Name || ';%') ORDER BY Displayname",
+			return f_Entities("SELECT * FROM entity WHERE ((IsCustomizable = 'True' OR @p0 = 1) AND instr(';' || @p1 || ';', ';' || Name || ';') = 0)"
+				+ " OR (@p2 = 0 AND instr(';' || @p3 || ';', ';' || Name || ';') > 0) ORDER BY Displayname",
 				lb_showall ? 1 : 0, f_GetWebConfigEntry("entitiesdontshow"), lb_entitiesonly ? 1 : 0, f_GetWebConfigEntry("additionalentities"));
 		}
 

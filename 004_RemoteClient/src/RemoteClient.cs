@@ -24,13 +24,10 @@ namespace RemoteClient
 		public RemoteClient()
 		{
 			// One TCP client channel per process.
-			lock (typeof(RemoteClient))
+			if (!channelRegistered)
 			{
-				if (!channelRegistered)
-				{
-					ChannelServices.RegisterChannel(new TcpClientChannel(), false);
-					channelRegistered = true;
-				}
+				ChannelServices.RegisterChannel(new TcpClientChannel(), false);
+				channelRegistered = true;
 			}
 			string port = "9000";
 			RegistryKey rk = Registry.LocalMachine.OpenSubKey(settingsKey, false);

@@ -1637,7 +1637,14 @@ namespace DalroRo
 			{
 				System.IO.MemoryStream _stream;
 				_stream = new System.IO.MemoryStream(System.Text.Encoding.Default.GetBytes(s));
-				this._xmlView.LoadXml(_stream);
+				try
+				{
+					this._xmlView.LoadXml(_stream);
+				}
+				catch (System.Xml.XmlException)
+				{
+					// Text that is not XML stays in the view as typed.
+				}
 			}
 		}
 

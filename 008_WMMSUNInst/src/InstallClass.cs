@@ -194,7 +194,7 @@ namespace WMMSUNInst
 								{
 											f_debug("check isv.config",false);
 											// Prüfen ob es das ISV.config gibt
-											string ls_isvconfig = ls_dirpath + @"\_Resources\isv.config.xml";
+											string ls_isvconfig = ls_dirpath + @"\_resources\isv.config.xml";
 											f_debug("path to isv.config:" + ls_isvconfig,false);
 											if (!File.Exists(ls_isvconfig))
 											{
@@ -336,7 +336,7 @@ namespace WMMSUNInst
 										// WebConfig löschen
 										f_debug("Delete web.config");
 
-										File.Delete(currentDir + @"\web.config");
+										File.Delete(Path.GetFullPath(currentDir + @"\web.config"));
 									}
 								}
 							}
@@ -388,7 +388,7 @@ namespace WMMSUNInst
 					// WebConfig löschen
 					f_debug("Delete web.config");
 
-					File.Delete(currentDir + @"\web.config");
+					File.Delete(Path.GetFullPath(currentDir + @"\web.config"));
 				}
 				catch (System.Exception e)
 				{

@@ -233,19 +233,19 @@ namespace XmlView
 			this.SelectionColor = Color.Blue;
 			this.SelectedText = "<![CDATA[\n";
 			
-			FontFamily oldFamily = this.SelectionFont.FontFamily;
+			FontFamily oldFamily = this.Font.FontFamily;
 
 			// The size is carried over so the monospaced block matches the surrounding text. The
 			// family is restored afterwards because every later insertion inherits the current
 			// selection font.
-			this.SelectionFont = new Font("Courier New",this.SelectionFont.Size);
+			this.SelectionFont = new Font("Courier New",this.Font.Size);
 			this.SelectionColor = Color.Black;
 			this.SelectedText = string.Format("{0}\n", node.Value);
 			for(int i = 0;i<level;i++)
 			{
 				this.SelectedText = _indentText;
 			}
-			this.SelectionFont = new Font(oldFamily,this.SelectionFont.Size);
+			this.SelectionFont = new Font(oldFamily,this.Font.Size);
 			this.SelectionColor = Color.Blue;
 			this.SelectedText = "]]>\n";
 		}
@@ -287,12 +287,12 @@ namespace XmlView
 			this.SelectionColor = Color.Blue;
 			this.SelectedText = "<!--";
 
-			FontFamily oldFamily = this.SelectionFont.FontFamily;
+			FontFamily oldFamily = this.Font.FontFamily;
 
-			this.SelectionFont = new Font("Courier New",this.SelectionFont.Size);
+			this.SelectionFont = new Font("Courier New",this.Font.Size);
 			this.SelectionColor = Color.Gray;
 			this.SelectedText = node.Value;
-			this.SelectionFont = new Font(oldFamily,this.SelectionFont.Size);
+			this.SelectionFont = new Font(oldFamily,this.Font.Size);
 			this.SelectionColor = Color.Blue;
 			this.SelectedText = "-->\n";
 		}

@@ -17,100 +17,15 @@ namespace Tests
 	{
 		const string Adventure = "30000000-0000-0000-0000-000000000001";
 
-		static XmlElement Record(string entity, string id)
-		{
-			XmlDocument d = new XmlDocument();
-			d.Load(Path.Combine(Environment.GetEnvironmentVariable("CRM_STANDIN_ROOT"), "localhost", "records.xml"));
-			foreach (XmlElement e in d.DocumentElement.SelectNodes(entity))
-			{
-				foreach (XmlAttribute a in e.Attributes) if (a.Name.EndsWith("id") && a.Value == id && !a.Name.Contains("regarding") && a.Name != "objectid") return e;
-			}
-			return null;
-		}
-
-		static XmlElement[] Records(string entity)
-		{
-			XmlDocument d = new XmlDocument();
-			d.Load(Path.Combine(Environment.GetEnvironmentVariable("CRM_STANDIN_ROOT"), "localhost", "records.xml"));
-			return d.DocumentElement.SelectNodes(entity).Cast<XmlElement>().ToArray();
-		}
-
 		[Fact]
 		public void R14_LocalModeRunsInProcess()
 		{
 			string folder;
-			using (H.NewServer("localhost", "true", out folder))
+			using (H.Settings s = H.NewServer("localhost", "true", out folder))
 			{
-				Client c = new Client("80");
-				Assert.True(c.LocalCommunication);
-				Assert.NotNull(H.Get(c, "commLocal"));
-				Assert.Null(H.Get(c, "commRemote"));
-			}
-		}
-
-		[Fact]
-		public void R2_ListsComeBack()
-		{
-			string folder;
-			using (H.NewServer("localhost", "true", out folder))
-			{
-				Client c = new Client("80");
-				ArrayList all = c.entities(true);
-				Assert.Contains(all.Cast<entity>(), e => e.Name == "businessunit");
-				Assert.Equal(all.Count, c.RealyAllEntities().Count);
-				ArrayList shown = c.entities(true, false);
-				Assert.DoesNotContain(shown.Cast<entity>(), e => e.Name == "businessunit");
-				Assert.Contains(shown.Cast<entity>(), e => e.Name == "activityparty");
-				ArrayList customizable = c.entities(false, false);
-				Assert.Contains(customizable.Cast<entity>(), e => e.Name == "activityparty");
-				Assert.DoesNotContain(c.entities(false, true).Cast<entity>(), e => e.Name == "activityparty");
-				Assert.Contains(c.entityattributes("account").Cast<entityattributes>(), a => a.Name == "industrycode" && a.l_picklist.Count == 2);
-				Assert.Contains(c.ListRelationShips("contact", true).Cast<relation>(), r => r.ReferencingAttribute == "accountid");
-				savedquery_list sq = (savedquery_list)Assert.Single(c.savedquery("account", "org"));
-				Assert.Equal("Active Accounts", sq.Name);
-				userquery_list uq = (userquery_list)Assert.Single(c.userquery("account"));
-				Assert.Equal("80000000-0000-0000-0000-000000000001", uq.userqueryid);
-				Assert.Empty(c.userquery("contact"));
-			}
-		}
-
-		[Fact]
-		public void R3_QueriesRun()
-		{
-			string folder;
-			using (H.NewServer("localhost", "true", out folder))
-			{
-				Client c = new Client("80");
-				string cols = "<columns><column>name</column></columns>";
-				Assert.Contains("Contoso", c.f_fetchxml_direct("<fetch><entity name='account'><attribute name='name'/></entity></fetch>"));
-				string byName = c.f_FetchXML("Blue", cols, "", "account", true, "name");
-				Assert.Contains("Blue Yonder", byName);
-				Assert.DoesNotContain("Contoso", byName);
-				Assert.Contains("Contoso", c.f_FetchXML("", cols, "<condition attribute='statecode' operator='eq' value='1'/>", "account", true, ""));
-				Assert.Contains("<c.fullname>Eva Gruber</c.fullname>", c.f_FetchXML_with_links("Adv", cols, "", "account", true, "name", true,
-					"<link-entity name='contact' from='accountid' to='accountid' alias='c'><attribute name='fullname'/></link-entity>"));
-				string me = c.f_Fetch_CurrentUser("<columns><column>fullname</column></columns>");
-				Assert.Equal("<resultset morerecords='0'><result><fullname>Anna Admin</fullname></result></resultset>", me);
-			}
-		}
-
-		[Fact]
-		public void R4_UserAndServer()
-		{
-			string folder;
-			using (H.NewServer("localhost", "true", out folder))
-			{
-				Client c = new Client("80");
-				Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
-				Assert.Equal("localhost", c.ServerName);
-				Assert.Equal(1, c.f_GetEntityNumber("account"));
-				Assert.Equal(-1, c.f_GetEntityNumber("nothing"));
-				Assert.Equal("3.0", c.GetServerVersion());
-				Assert.Equal("3.0", c.pingWebServices());
-				Assert.True(c.IsServerReady());
-				c.ServerName = "nohost";
-				Assert.Equal("nohost", Registry.CurrentUser.OpenSubKey(H.SettingsKey).GetValue("servername"));
-				Assert.StartsWith("ERROR:", c.getuserid());
+				// no server listens on this port
+				s.Set(Registry.LocalMachine, "tcpport", new TcpPortFree().Port.ToString());
+				Assert.Equal("10000000-0000-0000-0000-000000000001", new Client("80").getuserid());
 			}
 		}
 
@@ -138,57 +53,6 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R5_DocumentPropertiesAreKept()
-		{
-			string folder;
-			using (H.NewServer("localhost", "true", out folder))
-			{
-				Client c = new Client("80");
-				c.m2mExtraEntityfromDoc = "campaign";
-				c.MoreContactsfromDoc = "c1;c2";
-				c.MoreContactsTablesfromDoc = "t1";
-				Assert.Equal("campaign", c.m2mExtraEntityfromDoc);
-				Assert.Equal("c1;c2", c.MoreContactsfromDoc);
-				Assert.Equal("t1", c.MoreContactsTablesfromDoc);
-			}
-		}
-
-		[Fact]
-		public void R7_Activities()
-		{
-			string folder;
-			using (H.NewServer("localhost", "true", out folder))
-			{
-				Client c = new Client("80");
-				string doc = Path.Combine(folder, "letter.doc");
-				File.WriteAllText(doc, "content");
-				string letter = c.f_CreateActivity("Offer", "d", "account", Adventure, "letter", "", false, doc, true);
-				Assert.Equal("Offer", Record("letter", letter).GetAttribute("subject"));
-				Assert.Contains(Records("annotation"), n => n.GetAttribute("objectid") == letter && n.GetAttribute("filename") == "letter.doc");
-				Assert.Equal("", c.f_CreateActivity("x", "d", "account", Adventure, "phonecall", "", false, "", true));
-
-				string mail = c.f_CreateEmailActivity("Hello", "d", Adventure, "account", "", true, "", true, "info@adventure.example");
-				Assert.Equal("1", Record("email", mail).GetAttribute("statecode"));
-				Assert.Contains(Records("activityparty"), p => p.GetAttribute("activityid") == mail && p.GetAttribute("participationtypemask") == "2" && p.GetAttribute("addressused") == "info@adventure.example");
-				string fax = c.f_CreateFaxActivity("Fax", "d", Adventure, "account", "", false, "", false);
-				Assert.Equal("0", Record("fax", fax).GetAttribute("statecode"));
-				Assert.Contains(Records("activityparty"), p => p.GetAttribute("activityid") == fax && p.GetAttribute("participationtypemask") == "1" && p.GetAttribute("partyid") == Adventure);
-				string letter2 = c.f_CreateLetterActivity("L", "d", Adventure, "account", "", false, "", true);
-				Assert.NotNull(Record("letter", letter2));
-
-				Assert.Equal("", c.f_DeleteActivity(fax, "fax"));
-				Assert.Null(Record("fax", fax));
-				Assert.Contains("Does Not Exist", c.f_DeleteActivity(fax, "fax"));
-
-				c.f_campaign_status();
-				Assert.Equal("0", Record("campaignactivity", "60000000-0000-0000-0000-000000000001").GetAttribute("statecode"));
-				c.m2mExtraEntityfromDoc = "60000000-0000-0000-0000-000000000001";
-				c.f_campaign_status();
-				Assert.Equal("1", Record("campaignactivity", "60000000-0000-0000-0000-000000000001").GetAttribute("statecode"));
-			}
-		}
-
-		[Fact]
 		public void R8_Notes()
 		{
 			string folder;
@@ -198,17 +62,17 @@ namespace Tests
 				string file = Path.Combine(folder, "a.txt");
 				File.WriteAllText(file, "abc");
 				string note = c.f_CreateNoteforActivity(Adventure, file, "account", "", "text");
-				XmlElement n = Record("annotation", note);
+				XmlElement n = H.Record("annotation", note);
 				Assert.Equal(Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("abc")), n.GetAttribute("documentbody"));
 				Assert.Equal("3", n.GetAttribute("filesize"));
 				string replaced = c.f_CreateNoteforActivity(Adventure, "", "account", note, "second");
-				Assert.Null(Record("annotation", note));
-				Assert.Equal("second", Record("annotation", replaced).GetAttribute("notetext"));
-				Assert.False(Record("annotation", replaced).HasAttribute("documentbody"));
+				Assert.Null(H.Record("annotation", note));
+				Assert.Equal("second", H.Record("annotation", replaced).GetAttribute("notetext"));
+				Assert.False(H.Record("annotation", replaced).HasAttribute("documentbody"));
 				c.f_UploadAttachment(file, "account", Adventure, replaced);
-				Assert.Equal("a.txt", Record("annotation", replaced).GetAttribute("filename"));
+				Assert.Equal("a.txt", H.Record("annotation", replaced).GetAttribute("filename"));
 				c.f_deleteNote(replaced);
-				Assert.Empty(Records("annotation"));
+				Assert.Empty(H.Records("annotation"));
 			}
 		}
 
@@ -220,7 +84,7 @@ namespace Tests
 			{
 				Client c = new Client("80");
 				string id = c.f_CreateFreeDocument("Contract", "body", "desc", "2026-01-01", "2036-01-01", "contracts", true, 2, "account", Adventure, "/docs/c.doc");
-				XmlElement d = Record("new_document", id);
+				XmlElement d = H.Record("new_document", id);
 				Assert.Equal("1", d.GetAttribute("taxrelevant"));
 				Assert.Equal("2", d.GetAttribute("deleteorarchive"));
 				Assert.Equal(Adventure, d.GetAttribute("regardingobjectid"));

@@ -255,6 +255,11 @@ namespace Tests
 			v.Text = "<fetch><entity name='contact'><all-attributes/></entity></fetch>";
 			Click(f, "button4_Click_1");
 			Assert.Equal("<fetch>\n   <entity name='contact'>\n      <all-attributes />\n   </entity>\n</fetch>", View(f, "_xmlView"));
+			v.Text = "<fetch><entity name='account'>";
+			ArrayList msgs = new ArrayList();
+			H.Modal(delegate(Form d) { msgs.Add(d.Text); d.Close(); }, delegate { Click(f, "button2_Click_1"); Click(f, "button4_Click_1"); });
+			Assert.Equal(new object[] { "Sorry..." }, msgs.ToArray());
+			Assert.Equal("<fetch><entity name='account'>", View(f, "_xmlView"));
 			f.Close();
 		}
 

@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -114,6 +116,20 @@ namespace Tests
 			foreach (string f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(root, "localhost", Path.GetFileName(f)));
 			Environment.SetEnvironmentVariable("CRM_STANDIN_ROOT", root);
 			return Path.Combine(root, "localhost", "records.xml");
+		}
+
+		/// <summary>The records of an entity in a records.xml of the CRM stand-in (default: the current organisation's).</summary>
+		public static XmlElement[] Records(string entity, string file = null)
+		{
+			XmlDocument d = new XmlDocument();
+			d.Load(file ?? Path.Combine(Environment.GetEnvironmentVariable("CRM_STANDIN_ROOT"), "localhost", "records.xml"));
+			return d.DocumentElement.SelectNodes(entity).Cast<XmlElement>().ToArray();
+		}
+
+		/// <summary>The record of an entity with the id, or null.</summary>
+		public static XmlElement Record(string entity, string id, string file = null)
+		{
+			return Records(entity, file).FirstOrDefault(e => e.Attributes.Cast<XmlAttribute>().Any(a => a.Name.EndsWith("id") && a.Value == id && !a.Name.Contains("regarding") && a.Name != "objectid"));
 		}
 
 		/// <summary>The text of a message box (Mono paints it from a private field), or null.</summary>

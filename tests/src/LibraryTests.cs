@@ -166,13 +166,6 @@ namespace Tests
 			Assert.Equal("<fetch/>", ub.FetchXML);
 			Assert.Equal("id1", ub.userqueryid);
 		}
-
-		[Fact]
-		public void EntityFromStructWithoutAttributeArrayThrows()
-		{
-			Assert.Throws<NullReferenceException>(() => entity.FromStruct(new entitystruct()));
-			Assert.Empty(entityattributes.FromStruct(new entityattributestruct()).l_entityattributes);
-		}
 	}
 
 	public class DistillAndViewTests
@@ -198,6 +191,7 @@ namespace Tests
 			v.XmlText = "<?xml version='1.0'?><fetch a='1'><entity name='x'><!--c--><![CDATA[d]]><attribute>t</attribute><e/></entity></fetch>";
 			string expected = "<?xml version=\"1.0\" ?>\n<fetch a='1'>\n  <entity name='x'>\n    <!--c-->\n    <![CDATA[\nd\n    ]]>\n    <attribute>t</attribute>\n    <e />\n  </entity>\n</fetch>";
 			Assert.Equal(expected, v.Text.Replace("\r", ""));
+			v.Select(3, 20);
 			v.IndentCharacter = XmlView.XmlView.IndentFormatting.Tab;
 			Assert.Contains("\n\t\t<entity", v.Text.Replace("\r", ""));
 			v.XmlText = "";

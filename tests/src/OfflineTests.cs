@@ -27,17 +27,14 @@ namespace Tests
 			+ "INSERT INTO attribute (EntityName, Name, Type, DisplayName) VALUES ('account','name','String','Account Name');"
 			+ "INSERT INTO attribute (EntityName, Name, Type, DisplayName, ReferencedAttribute, ReferencingAttribute) VALUES ('account','primarycontactid','Lookup','Primary Contact','contactid','primarycontactid');";
 
-		static string Data()
-		{
-			return "INSERT INTO systemuser VALUES ('u1','Olga Offline','" + Me.Replace("'", "''") + "','','b1','0');"
-				+ "INSERT INTO systemuser VALUES ('u2','Other','CRM\\other','','b1','0');"
+		const string Data =
+			"INSERT INTO systemuser VALUES ('u2','Other','CRM\\other','','b1','0');"
 				+ "INSERT INTO account (accountid, name, address1_city, ownerid) VALUES ('a1','Adventure Works','Vienna','u1');"
 				+ "INSERT INTO account (accountid, name, address1_city, ownerid) VALUES ('a2','Blue Yonder','Graz','u2');"
 				+ "INSERT INTO account (accountid, name, address1_city, ownerid) VALUES ('a3','Contoso',NULL,'u1');"
 				+ "INSERT INTO contact (contactid, fullname, accountid) VALUES ('c1','Maria Berger','a1');"
 				+ "INSERT INTO contact (contactid, fullname, accountid) VALUES ('c2','Eva Gruber','a1');"
 				+ "INSERT INTO savedquery (savedqueryid, name, layoutxml, returnedtypecode) VALUES ('s1','Active Accounts','<grid/>','1');";
-		}
 
 		/// <summary>
 		/// Local stores with the shipped schema and a little data, the MSCRMClient connection
@@ -50,10 +47,11 @@ namespace Tests
 			DPSQLCRM_Provider meta = new DPSQLCRM_Provider("Data Source=" + Path.Combine(dir, "metabase.db"), null);
 			meta.ExecuteScript(File.ReadAllText(Path.Combine(sql, "metabase.sql")) + MetaData);
 			DPSQLCRM_Provider data = new DPSQLCRM_Provider("Data Source=" + Path.Combine(dir, "database.db"), null);
-			data.ExecuteScript(File.ReadAllText(Path.Combine(sql, "database.sql")) + Data());
+			data.ExecuteScript(File.ReadAllText(Path.Combine(sql, "database.sql")) + Data);
+			data.ExecuteQuery("INSERT INTO systemuser VALUES ('u1','Olga Offline',@p0,'','b1','0')", Me);
 			settings.Set(Registry.CurrentUser, "Software\\Microsoft\\MSCRMClient", "metabase", "Data Source=" + Path.Combine(dir, "metabase.db"))
 				.Set(Registry.CurrentUser, "Software\\Microsoft\\MSCRMClient", "database", "Data Source=" + Path.Combine(dir, "database.db"));
-			OffLineConnection.sqlOfflineCommand = null;
+			OffLineConnection.sqlOfflineCommand = string.Empty;
 			return data;
 		}
 
@@ -76,6 +74,11 @@ namespace Tests
 				Assert.Equal("contactid", ((entityattributes)attrs[2]).ReferencedAttribute);
 				Assert.Equal("Active Accounts", ((savedquery_list)Assert.Single(c.savedquery("account", ""))).Name);
 				Assert.Empty(c.savedquery("contact", ""));
+				// the lists hold whole names: '_' is no wildcard
+				new DPSQLCRM_Provider((string)Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\MSCRMClient").GetValue("metabase"), null)
+					.ExecuteQuery("INSERT INTO entity (Name, Displayname, IsCustomizable) VALUES (@p0, @p1, 'True')", "new_document", "Document");
+				File.WriteAllText(Path.Combine(folder, "web.config"), File.ReadAllText(Path.Combine(folder, "web.config")).Replace("value=\"businessunit\"", "value=\"newxdocument\""));
+				Assert.Contains(c.entities(false, true).Cast<entity>(), e => e.Name == "new_document");
 			}
 		}
 
@@ -185,25 +188,21 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SyncSqlIsFetchedAndApplied()
+		public void SyncSqlIsAppliedOnlyWhenRead()
 		{
 			string folder;
 			using (H.Settings s = H.NewServer("localhost", "false", out folder))
 			{
-				DPSQLCRM_Provider d = Stores(s);
-				int port = Serve("7", "CREATE VIEW accountnames AS SELECT name FROM account;");
-				s.Set(Registry.LocalMachine, "mscrmserver", "localhost:" + port).Set(Registry.LocalMachine, "https", "false")
-					.Set(Registry.LocalMachine, "sqlsyncts", "0").Set(Registry.LocalMachine, "offlineenabled", "false");
+				Stores(s);
+				// ts.txt out of reach, as usual offline: the stored timestamp stays
+				s.Set(Registry.LocalMachine, "mscrmserver", "localhost:" + new TcpPortFree().Port).Set(Registry.LocalMachine, "https", "false").Set(Registry.LocalMachine, "sqlsyncts", "5");
 				OffLineConnection.GetSyncSQL();
-				Assert.Equal(7, OffLineConnection.lastSyncTSServer);
-				Assert.Equal("true", Registry.LocalMachine.OpenSubKey(H.SettingsKey).GetValue("offlineenabled"));
 				new OffLineConnection();
-				Assert.Equal(3, d.ExecuteQuery("SELECT * FROM accountnames").Rows.Count);
-				Assert.Equal("7", Registry.LocalMachine.OpenSubKey(H.SettingsKey).GetValue("sqlsyncts").ToString());
-
-				OffLineConnection.sqlOfflineCommand = null;
+				Assert.Equal("5", Registry.LocalMachine.OpenSubKey(H.SettingsKey).GetValue("sqlsyncts").ToString());
+				// no newer timestamp: nothing is read
+				s.Set(Registry.LocalMachine, "mscrmserver", "localhost:" + Serve("5", "CREATE VIEW x AS SELECT 1;"));
 				OffLineConnection.GetSyncSQL();
-				Assert.Null(OffLineConnection.sqlOfflineCommand);
+				Assert.Equal("", OffLineConnection.sqlOfflineCommand);
 			}
 		}
 	}

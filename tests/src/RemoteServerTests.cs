@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Xml;
 using Microsoft.Win32;
 using SharedObjects;
 using Xunit;
@@ -56,12 +57,14 @@ namespace Tests
 		}
 
 		/// <summary>
-		/// A settings value as the server process wrote it: Mono keeps the registry in files and
-		/// writes them a few seconds after a change, and this process caches what it read.
+		/// A settings value (HKLM, or HKCU when user) as the server process wrote it: Mono keeps the
+		/// registry in files and writes them a few seconds after a change, and this process caches
+		/// what it read.
 		/// </summary>
-		public static string WrittenSetting(string name, string expected)
+		public static string WrittenSetting(string name, string expected, bool user = false)
 		{
-			string file = "/etc/mono/registry/LocalMachine/software/alvoria edv-systeme/crmmailmerge/values.xml";
+			string file = (user ? Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/.mono/registry/CurrentUser" : "/etc/mono/registry/LocalMachine")
+				+ "/software/alvoria edv-systeme/crmmailmerge/values.xml";
 			string value = null;
 			for (int i = 0; i < 100 && value != expected; i++)
 			{
@@ -90,7 +93,7 @@ namespace Tests
 	public class RemoteServerTests : IClassFixture<ServerProcess>
 	{
 		ServerProcess server;
-		const string Adventure = "30000000-0000-0000-0000-000000000001";
+		const string Adventure = "30000000-0000-0000-0000-000000000001", Campaign = "60000000-0000-0000-0000-000000000001";
 
 		public RemoteServerTests(ServerProcess s)
 		{
@@ -114,11 +117,17 @@ namespace Tests
 			Client c = new Client("80");
 			Assert.Contains(c.entities(true).Cast<entity>(), e => e.Name == "businessunit");
 			Assert.DoesNotContain(c.entities(true, false).Cast<entity>(), e => e.Name == "businessunit");
+			Assert.Contains(c.entities(false, false).Cast<entity>(), e => e.Name == "activityparty");
+			Assert.DoesNotContain(c.entities(false, true).Cast<entity>(), e => e.Name == "activityparty");
 			Assert.Equal(c.entities(true).Count, c.RealyAllEntities().Count);
 			Assert.Contains(c.entityattributes("contact").Cast<entityattributes>(), a => a.Name == "parentcustomerid" && a.l_entity.Count == 2);
+			Assert.Contains(c.entityattributes("account").Cast<entityattributes>(), a => a.Name == "industrycode" && a.l_picklist.Count == 2);
 			Assert.Contains(c.ListRelationShips("account", true).Cast<relation>(), r => r.ReferencingEntity == "contact");
 			Assert.Equal("Active Contacts", ((savedquery_list)Assert.Single(c.savedquery("contact", ""))).Name);
-			Assert.Equal("My Vienna Accounts", ((userquery_list)Assert.Single(c.userquery("account"))).Name);
+			userquery_list uq = (userquery_list)Assert.Single(c.userquery("account"));
+			Assert.Equal("My Vienna Accounts", uq.Name);
+			Assert.Equal("80000000-0000-0000-0000-000000000001", uq.userqueryid);
+			Assert.Empty(c.userquery("contact"));
 			Assert.Contains("entities/2", server.Text);
 		}
 
@@ -128,10 +137,11 @@ namespace Tests
 			Client c = new Client("80");
 			string cols = "<columns><column>name</column></columns>";
 			Assert.Contains("Contoso", c.f_fetchxml_direct("<fetch><entity name='account'><attribute name='name'/></entity></fetch>"));
-			Assert.DoesNotContain("Contoso", c.f_FetchXML("Adv", cols, "", "account", true, "name"));
+			Assert.Equal("<resultset morerecords='0'><result><name>Adventure Works</name></result></resultset>", c.f_FetchXML("Adv", cols, "", "account", true, "name"));
+			Assert.Contains("Contoso", c.f_FetchXML("", cols, "<condition attribute='statecode' operator='eq' value='1'/>", "account", true, ""));
 			Assert.Contains("<contact.fullname>Hans Huber</contact.fullname>", c.f_FetchXML_with_links("Blue", cols, "", "account", true, "name", true,
 				"<link-entity name='contact' from='accountid' to='accountid'><attribute name='fullname'/></link-entity>"));
-			Assert.Contains("Anna Admin", c.f_Fetch_CurrentUser("<columns><column>fullname</column></columns>"));
+			Assert.Equal("<resultset morerecords='0'><result><fullname>Anna Admin</fullname></result></resultset>", c.f_Fetch_CurrentUser("<columns><column>fullname</column></columns>"));
 		}
 
 		[Fact]
@@ -141,23 +151,42 @@ namespace Tests
 			Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
 			Assert.Equal("localhost", c.ServerName);
 			Assert.Equal(2, c.f_GetEntityNumber("contact"));
+			Assert.Equal(-1, c.f_GetEntityNumber("nothing"));
 			Assert.Equal("3.0", c.GetServerVersion());
 			Assert.Equal("3.0", c.pingWebServices());
 			Assert.True(c.IsServerReady());
 			Assert.False(c.IsServerOffline);
+			c.ServerName = "nohost";
+			Assert.Equal("nohost", c.ServerName);
+			Assert.Equal("nohost", ServerProcess.WrittenSetting("servername", "nohost", true));
+			Assert.StartsWith("ERROR:", c.getuserid());
 			c.ServerName = "localhost";
-			Assert.Equal("localhost", c.ServerName);
+			Assert.Equal("localhost", ServerProcess.WrittenSetting("servername", "localhost", true));
+			Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
+		}
+
+		[Fact]
+		public void R5_DocumentPropertiesAreKeptByTheServer()
+		{
+			Client c = new Client("80");
+			c.m2mExtraEntityfromDoc = "campaign";
+			c.MoreContactsfromDoc = "c1;c2";
+			c.MoreContactsTablesfromDoc = "t1";
+			Client next = new Client("80");
+			Assert.Equal("campaign", next.m2mExtraEntityfromDoc);
+			Assert.Equal("c1;c2", next.MoreContactsfromDoc);
+			Assert.Equal("t1", next.MoreContactsTablesfromDoc);
 		}
 
 		[Fact]
 		public void R6_LicenceCountIsCachedByTheServer()
 		{
-			// Bert is disabled after the start: the count the server cached at its start stays.
-			File.WriteAllText(server.Records, File.ReadAllText(server.Records).Replace("bert@example.org\" businessunitid=\"20000000-0000-0000-0000-000000000001\" isdisabled=\"0\"", "bert@example.org\" businessunitid=\"20000000-0000-0000-0000-000000000001\" isdisabled=\"1\""));
-			Assert.Contains("isdisabled=\"1\"", File.ReadAllText(server.Records).Split('\n')[3]);
 			Client c = new Client("80");
 			string bu = "";
 			int count = 0;
+			c.f_License_Count(ref bu, ref count);
+			// Bert is disabled after that: the count the server cached stays.
+			File.WriteAllText(server.Records, File.ReadAllText(server.Records).Replace("bert@example.org\" businessunitid=\"20000000-0000-0000-0000-000000000001\" isdisabled=\"0\"", "bert@example.org\" businessunitid=\"20000000-0000-0000-0000-000000000001\" isdisabled=\"1\""));
 			Assert.Equal(2, c.f_License_Count(ref bu, ref count));
 			Assert.Equal("Headquarters", bu);
 			Assert.Equal(2, count);
@@ -167,17 +196,35 @@ namespace Tests
 		public void R7_ActivitiesOnTheServer()
 		{
 			Client c = new Client("80");
-			string letter = c.f_CreateActivity("Offer", "d", "account", Adventure, "letter", "", false, "", true);
-			string mail = c.f_CreateEmailActivity("Mail", "d", Adventure, "account", "", false, "", true, "a@b.example");
-			string fax = c.f_CreateFaxActivity("Fax", "d", Adventure, "account", "", false, "", true);
-			string letter2 = c.f_CreateLetterActivity("Letter", "d", Adventure, "account", "", false, "", true);
-			string records = File.ReadAllText(server.Records);
-			foreach (string id in new[] { letter, mail, fax, letter2 }) Assert.Contains("activityid=\"" + id + "\" statecode=\"0\"", records);
+			string doc = Path.Combine(server.Folder, "letter.doc");
+			File.WriteAllText(doc, "content");
+			string letter = c.f_CreateActivity("Offer", "d", "account", Adventure, "letter", "", false, doc, true);
+			Assert.Equal("Offer", Record("letter", letter).GetAttribute("subject"));
+			Assert.Contains(Records("annotation"), n => n.GetAttribute("objectid") == letter && n.GetAttribute("filename") == "letter.doc");
+			Assert.Equal("", c.f_CreateActivity("x", "d", "account", Adventure, "phonecall", "", false, "", true));
+
+			string mail = c.f_CreateEmailActivity("Hello", "d", Adventure, "account", "", true, "", true, "info@adventure.example");
+			Assert.Equal("1", Record("email", mail).GetAttribute("statecode"));
+			Assert.Contains(Records("activityparty"), p => p.GetAttribute("activityid") == mail && p.GetAttribute("participationtypemask") == "2" && p.GetAttribute("addressused") == "info@adventure.example");
+			string fax = c.f_CreateFaxActivity("Fax", "d", Adventure, "account", "", false, "", false);
+			Assert.Equal("0", Record("fax", fax).GetAttribute("statecode"));
+			Assert.Contains(Records("activityparty"), p => p.GetAttribute("activityid") == fax && p.GetAttribute("participationtypemask") == "1" && p.GetAttribute("partyid") == Adventure);
+			Assert.NotNull(Record("letter", c.f_CreateLetterActivity("L", "d", Adventure, "account", "", false, "", true)));
+
 			Assert.Equal("", c.f_DeleteActivity(fax, "fax"));
-			c.m2mExtraEntityfromDoc = "60000000-0000-0000-0000-000000000001";
+			Assert.Null(Record("fax", fax));
+			Assert.Contains("Does Not Exist", c.f_DeleteActivity(fax, "fax"));
+
+			c.m2mExtraEntityfromDoc = "";
 			c.f_campaign_status();
-			Assert.Contains("activityid=\"60000000-0000-0000-0000-000000000001\" subject=\"Spring mailing\" statecode=\"1\"", File.ReadAllText(server.Records));
+			Assert.Equal("0", Record("campaignactivity", Campaign).GetAttribute("statecode"));
+			c.m2mExtraEntityfromDoc = Campaign;
+			c.f_campaign_status();
+			Assert.Equal("1", Record("campaignactivity", Campaign).GetAttribute("statecode"));
 		}
+
+		XmlElement Record(string entity, string id) { return H.Record(entity, id, server.Records); }
+		XmlElement[] Records(string entity) { return H.Records(entity, server.Records); }
 	}
 
 	public class ServerStartTests

@@ -29,8 +29,6 @@ namespace Tests
 			foreach (string f in new[] { "WordMailMergeServerConfig.exe", "ALVORIAConfigurationManagement.dll" }) File.Copy(Path.Combine(Bin, f), Path.Combine(Server, "config", f));
 			File.WriteAllText(Path.Combine(Server, "web.config"), File.ReadAllText(Path.Combine(Bin, "server", "web.config")).Replace("\"usesps\" value=\"false\"", "\"usesps\" value=\"true\""));
 			File.WriteAllText(Path.Combine(Crm, "loader.aspx"), "");
-			// UnInstall looks for _resources and edits _Resources: one folder on Windows, a link here.
-			Process.Start("ln", "-s _resources \"" + Path.Combine(Crm, "_Resources") + "\"").WaitForExit();
 			File.WriteAllText(Path.Combine(Crm, "_resources", "isv.config.xml"), "<configuration><Root /><Entities>"
 				+ "<Entity name=\"account\"><ToolBar ValidForCreate=\"0\"><Button Title=\"Merge\" Url=\"http://srv/WordMailMergeServer/ChooseTemplate.aspx?type=1\" />"
 				+ "<Button Title=\"Other\" Url=\"http://srv/other.aspx\" /></ToolBar></Entity>"
@@ -112,7 +110,6 @@ namespace Tests
 				Assert.True(Installed.ShareExists("OtherShare"));
 				Assert.Contains("saved isv.config", File.ReadAllText(Path.Combine(i.Server, "install.log")));
 				Assert.Contains("key=\"usesps\" value=\"\"", File.ReadAllText(Path.Combine(i.Server, "web.config")));
-				Assert.True(File.Exists(Path.Combine(i.Server, "web.config")));
 			}
 		}
 
@@ -127,6 +124,7 @@ namespace Tests
 				Assert.Contains("Delete Subtree", log);
 				Assert.Contains("Delete web.config", log);
 				Assert.DoesNotContain("UnInstallError", log);
+				Assert.False(File.Exists(Path.Combine(i.Server, "web.config")));
 			}
 		}
 

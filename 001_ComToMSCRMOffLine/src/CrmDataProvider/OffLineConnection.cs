@@ -98,7 +98,7 @@ namespace ComToMSCRMOffLine.CrmDataProvider
 
         private void ApplyOfflineSQL()
         {
-            if (sqlOfflineCommand != null) {
+            if (!string.IsNullOrEmpty(sqlOfflineCommand)) {
                 try
                 {
                     

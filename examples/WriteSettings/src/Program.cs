@@ -22,7 +22,6 @@ namespace WriteSettings
 			lm.AddPreset("https", "false");
 			lm.AddPreset("debug", "false");
 			lm.AddPreset("uselocalcommunication", "false");
-			lm.AddPreset("ClosedLetterStatusReason", "3");
 			lm.CheckConfiguration(true);
 			RegConfigurationChecker cu = new RegConfigurationChecker(RegConfigurationChecker.eHiveBase.HK_CURRENT_USER, "Software\\ALVORIA EDV-Systeme\\CRMMailMerge");
 			cu.OnLog += new RegConfigurationChecker.LogEvent(Console.WriteLine);

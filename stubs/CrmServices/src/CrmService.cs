@@ -9,7 +9,7 @@ using System.Xml;
 
 namespace ComToMSCRM.CrmServices
 {
-	public enum EntityName { account, activityparty, annotation, businessunit, campaignactivity, contact, email, fax, letter, phonecall, quote, quotedetail, savedquery, systemuser, userquery }
+	public enum EntityName { annotation, savedquery, systemuser, userquery }
 	public enum ConditionOperator { Equal, NotEqual, Like, NotLike, Null, NotNull, EqualUserId, NotEqualUserId, In, GreaterThan, LessThan }
 	public enum LogicalOperator { And, Or }
 	public enum LetterState { Open, Completed, Canceled }
@@ -92,7 +92,6 @@ namespace ComToMSCRM.CrmServices
 	public class LookupProperty : Property { public Lookup Value; }
 	public class CrmBooleanProperty : Property { public CrmBoolean Value; }
 	public class CrmNumberProperty : Property { public CrmNumber Value; }
-	public class CrmDateTimeProperty : Property { public CrmDateTime Value; }
 
 	public class ColumnSet { public string[] Attributes; }
 	public class ConditionExpression
@@ -117,7 +116,7 @@ namespace ComToMSCRM.CrmServices
 	public abstract class Request { }
 	public abstract class Response { }
 	public class WhoAmIRequest : Request { }
-	public class WhoAmIResponse : Response { public Guid UserId; public Guid BusinessUnitId; public Guid OrganizationId; }
+	public class WhoAmIResponse : Response { public Guid UserId; public Guid BusinessUnitId; }
 	public class ExportXmlRequest : Request { public string ParameterXml; }
 	public class ExportXmlResponse : Response { public string ExportXml; }
 	public class ImportXmlRequest : Request { public string ParameterXml; public string CustomizationXml; }

@@ -29,8 +29,8 @@ namespace ComToMSCRM.CrmServices
 			string v0 = values.Length > 0 ? values[0] : null;
 			switch (op)
 			{
-				case "eq": return value != null && Same(value, v0);
-				case "ne": return value == null || !Same(value, v0);
+				case "eq": return value != null && Organisation.SameId(value, v0);
+				case "ne": return value == null || !Organisation.SameId(value, v0);
 				case "null": return value == null || value == "";
 				case "not-null": return value != null && value != "";
 				case "eq-userid": return value != null && Organisation.SameId(value, org.UserId);
@@ -38,7 +38,7 @@ namespace ComToMSCRM.CrmServices
 				case "like": return value != null && Like(value, v0);
 				case "not-like": return value == null || !Like(value, v0);
 				case "in":
-					foreach (string v in values) if (value != null && Same(value, v)) return true;
+					foreach (string v in values) if (value != null && Organisation.SameId(value, v)) return true;
 					return false;
 				case "gt": return value != null && Compare(value, v0) > 0;
 				case "ge": return value != null && Compare(value, v0) >= 0;
@@ -46,11 +46,6 @@ namespace ComToMSCRM.CrmServices
 				case "le": return value != null && Compare(value, v0) <= 0;
 			}
 			throw Organisation.Fault("Unsupported condition operator " + op);
-		}
-
-		static bool Same(string a, string b)
-		{
-			return string.Compare(a.Trim('{', '}'), b.Trim('{', '}'), true) == 0;
 		}
 
 		static bool Like(string value, string pattern)
@@ -146,7 +141,7 @@ namespace ComToMSCRM.CrmServices
 				foreach (XmlElement other in org.Rows(link.GetAttribute("name")))
 				{
 					string from = Field(other, link.GetAttribute("from"));
-					if (row != null && to != null && from != null && Same(to, from) && Matches(link, other))
+					if (row != null && to != null && from != null && Organisation.SameId(to, from) && Matches(link, other))
 					{
 						parts.AddRange(Expand(link, other, linkPrefix));
 					}

@@ -18,7 +18,6 @@ namespace ComToMSCRM.SharePoint
 
 	public class CopyResult
 	{
-		public string DestinationUrl;
 		public string ErrorCode = "Success";
 		public string ErrorMessage;
 	}
@@ -36,7 +35,6 @@ namespace ComToMSCRM.SharePoint
 
 	public class Copy
 	{
-		public string Url;
 		public ICredentials Credentials;
 
 		/// <summary>Stores Stream at each destination with the field values; returns 0.</summary>
@@ -46,7 +44,6 @@ namespace ComToMSCRM.SharePoint
 			for (int i = 0; i < DestinationUrls.Length; i++)
 			{
 				Results[i] = new CopyResult();
-				Results[i].DestinationUrl = DestinationUrls[i];
 				string file = SiteStore.PathOf(DestinationUrls[i]);
 				if (!Directory.Exists(Path.GetDirectoryName(file)))
 				{
@@ -72,7 +69,6 @@ namespace ComToMSCRM.SharePoint
 
 	public class Lists
 	{
-		public string Url;
 		public ICredentials Credentials;
 
 		/// <summary>The documents in the folder; none when it does not exist.</summary>
@@ -94,7 +90,6 @@ namespace ComToMSCRM.SharePoint
 
 	public class Dws
 	{
-		public string Url;
 		public ICredentials Credentials;
 
 		/// <summary>Creates the folder at url (and its site); returns "" on success.</summary>
