@@ -6,13 +6,12 @@ using System.Web.Services.Protocols;
 using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
-using SharedObjects;
 using Xunit;
 using Client = RemoteClient.CommunicateToMSCRM3;
 
 namespace Tests
 {
-	/// <summary>Every client call in local mode (uselocalcommunication), on the CRM and SharePoint stand-ins.</summary>
+	/// <summary>Client calls in local mode (uselocalcommunication), on the CRM and SharePoint stand-ins.</summary>
 	public class ClientLocalTests
 	{
 		const string Adventure = "30000000-0000-0000-0000-000000000001";
