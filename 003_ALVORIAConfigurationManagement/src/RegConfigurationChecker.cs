@@ -104,9 +104,7 @@ namespace ALVORIA.ConfigurationManagement
                     DoLog("Dublicate key rejected! " + inKey);
                     return;
                 }
-                // The value is lowered too, so any case in the preset data is lost when it is
-                // written to the registry.
-                presets.Add(inKey.ToLower(), inValue.ToLower());
+                presets.Add(inKey.ToLower(), inValue);
                 DoLog("AddPreset " + inKey + " / " + inValue);
             }
         }
@@ -130,7 +128,7 @@ namespace ALVORIA.ConfigurationManagement
                     DoLog("Dublicate key rejected! " + inKey);
                     return;
                 }
-                presets.Add(fullKey, inValue.ToLower());
+                presets.Add(fullKey, inValue);
                 DoLog("AddPreset " + inRegBranch + "\\" + inKey + " / " + inValue);
             }
         }
@@ -258,9 +256,8 @@ namespace ALVORIA.ConfigurationManagement
                         {
                             try
                             {
-                                // Both the stored value and the value name are lowercase, because
-                                // AddPreset lowers them. The data is always written as a string
-                                // value.
+                                // The value name is lowercase, because AddPreset lowers the keys.
+                                // The data is always written as a string value.
                                 navRoot.SetValue(subKeys[subKeys.Length - 1], presets.GetValueList()[iValue].ToString());
                                 DoLog("Set/Create key " + navRoot.Name + "\\" + subKeys[subKeys.Length - 1] + ", value " + presets.GetValueList()[iValue].ToString());
                             }

@@ -26,7 +26,7 @@ namespace ALVORIA.ConfigurationManagement
         {
             // CreateSubKey creates the whole path when it is missing, so this writes to HKCU even
             // when nothing existed before.
-            RegistryKey rSubKey = Registry.CurrentUser.CreateSubKey(path);
+            using (RegistryKey rSubKey = Registry.CurrentUser.CreateSubKey(path))
             if (rSubKey!=null)
             {
                 rSubKey.SetValue(keyName, inValue);
@@ -44,7 +44,7 @@ namespace ALVORIA.ConfigurationManagement
         /// <returns></returns>
         public static string ReadRegistryKey(string keyName, string path)
         {
-            RegistryKey rSubKey = Registry.CurrentUser.OpenSubKey(path);
+            using (RegistryKey rSubKey = Registry.CurrentUser.OpenSubKey(path))
             if (rSubKey != null)
             {
                 // A missing value name returns an empty string, but a missing key returns null, so
@@ -69,7 +69,7 @@ namespace ALVORIA.ConfigurationManagement
         {
             // OpenSubKey does not create the path and opens it read-only, so this method never
             // changes HKLM.
-            RegistryKey rSubKey = Registry.LocalMachine.OpenSubKey(path);
+            using (RegistryKey rSubKey = Registry.LocalMachine.OpenSubKey(path))
             if (rSubKey != null)
             {
                 if (rSubKey.GetValue(keyName) != null)

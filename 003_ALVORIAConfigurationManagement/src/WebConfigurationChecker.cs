@@ -82,7 +82,7 @@ namespace ALVORIA.ConfigurationManagement
                     DoLog("Dublicate key rejected! " + inKey);
                     return;
                 }
-                presets.Add(inKey.ToLower(), inValue.ToLower());
+                presets.Add(inKey.ToLower(), inValue);
                 DoLog("AddPreset " + inKey + " / " + inValue);
             }
         }
@@ -112,14 +112,14 @@ namespace ALVORIA.ConfigurationManagement
                 reader.XmlResolver = null;
                 XmlDocument docEdit = new XmlDocument();
                 docEdit.XmlResolver = null;
-                docEdit.Load(reader);
-                reader.Close();
+                try { docEdit.Load(reader); }
+                finally { reader.Close(); }
                 DoLog("Web.Config opened");
                 #endregion
                 #region search for appsettings node
-                // Every "add" element in the file is matched, not only those under appSettings.
-                // New settings go under the parent of the first one found.
-                XmlNodeList nodesList = docEdit.GetElementsByTagName("add");
+                // Only the "add" elements under appSettings are matched. New settings go under the
+                // parent of the first one found.
+                XmlNodeList nodesList = docEdit.SelectNodes("//*[local-name()='appSettings']/*[local-name()='add']");
                 if (nodesList.Count > 0)
                 {
                     appSettingNode = nodesList[0].ParentNode;
@@ -143,11 +143,9 @@ namespace ALVORIA.ConfigurationManagement
                                 DoLog("Identified item " + attKeyNode.InnerText);
                                 //insert
                                 XmlAttribute attIsPh3Node = nodesList[iNode].Attributes["value"];
-                                if (attIsPh3Node.InnerText==null || attIsPh3Node.InnerText == string.Empty || forceUpdate==true)
+                                if (attIsPh3Node != null && (attIsPh3Node.InnerText==null || attIsPh3Node.InnerText == string.Empty || forceUpdate==true))
                                 {
                                     DoLog("Prepare insert");
-                                    // The lowercase preset value is written, even when forceUpdate
-                                    // replaces an existing value with mixed case.
                                     attIsPh3Node.InnerText = presets.GetValueList()[presets.IndexOfKey(attKeyNode.InnerText.ToLower())].ToString();
                                     DoLog("Setting default value for " + attKeyNode.InnerText.ToLower()
                                         + " to " + attIsPh3Node.InnerText);

@@ -13,14 +13,20 @@ namespace RemoteClient
 	public class CommunicateToMSCRM3
 	{
 		/// <summary>
-		/// Reads or overrides the routing flag taken from the RemoteClient configuration. Change it
-		/// only before any other member is used, since the constructor has already decided which
-		/// backend exists.
+		/// Reads or overrides the routing flag taken from the RemoteClient configuration. Setting it
+		/// creates the chosen backend when the constructor did not.
 		/// </summary>
 		public bool LocalCommunication
 		{
 			get{ return this.localComm; }
-			set{ localComm = value; }
+			set
+			{
+				localComm = value;
+				if (localComm && commLocal == null)
+					commLocal = new ComToMSCRM.CommunicateToMSCRM3(port);
+				else if (!localComm && commRemote == null)
+					commRemote = new CommunicateToMSCRM3Remote(port,rc);
+			}
 		}
 
 		
@@ -37,6 +43,8 @@ namespace RemoteClient
 
 		public RemoteClient rc = null;
 
+		private string port;
+
 		public CommunicateToMSCRM3(string ls_port)
 		{
 			// Any failure while building the RemoteClient is swallowed, so localComm stays false
@@ -49,10 +57,9 @@ namespace RemoteClient
 			}
 			catch{}
 			
-			// Exactly one of commLocal and commRemote is created here, and every member below
-			// branches on localComm to pick it. Setting LocalCommunication after construction
-			// flips that branch without creating the other object, so the next call reaches a null
-			// field.
+			// One of commLocal and commRemote is created here, and every member below branches on
+			// localComm to pick it. Setting LocalCommunication later creates the other one.
+			port = ls_port;
 			if (localComm)
 				commLocal = new ComToMSCRM.CommunicateToMSCRM3(ls_port);
 			else

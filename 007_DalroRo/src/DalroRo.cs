@@ -887,7 +887,15 @@ namespace DalroRo
 			{
 				this.treeView1.Nodes.Clear();
 				System.Xml.XmlDocument ld_xtest = new System.Xml.XmlDocument();
-				ld_xtest.Load(new System.IO.StringReader(this._xmlView.Text));
+				try
+				{
+					ld_xtest.Load(new System.IO.StringReader(this._xmlView.Text));
+				}
+				catch (System.Xml.XmlException)
+				{
+					// Text that is not XML gives no tree.
+					return;
+				}
 				System.Xml.XmlElement _root = ld_xtest.DocumentElement;
 				foreach (XmlNode _nodes in _root.ChildNodes) 
 				{
@@ -925,6 +933,10 @@ namespace DalroRo
 			{
 				ls_displayname = "";
 				ls_to = "";
+				ls_from = "";
+				lb_nofrom = false;
+				blank_displayname = false;
+				tmp_alias = alias;
 				lb_found_anywhere = false;
 				if (_nodeschild.Name == "all-attributes") 
 				{
@@ -1189,7 +1201,7 @@ namespace DalroRo
 		private void treeView1_MouseMove(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			TreeNode a_TreeNode = this.treeView1.GetNodeAt(e.X, e.Y);
-			if (a_TreeNode != null) 
+			if (a_TreeNode != null && a_TreeNode.Tag != null) 
 			{
 				int index = a_TreeNode.Index;
 				object a_text = new object();
@@ -1584,7 +1596,7 @@ namespace DalroRo
 								}
 							}
 						}
-						if (!found && !this.ib_show_all) 
+						if (!found && !this.ib_show_all && attribnode.Name == "attribute") 
 						{
 							string x = "Could not find the Attribute! As I see 'Show all entities and fields...' is not checked.";
 							x = x + "Should I stop now so you can try the Import again after checking 'Show all...'";
@@ -1724,9 +1736,10 @@ namespace DalroRo
 
 		private void cbx_show_all_Click(object sender, System.EventArgs e)
 		{
-			// Click runs after the box has toggled, so false here means it was just unchecked.
-			// Reloading the entity list replaces the combo rows, and the selection with them.
-			if (this.cbx_show_all.Checked == false ) // user has just unchecked 'show all'
+			// Click runs after the box has toggled, so a box that differs from ib_show_all was just
+			// unchecked or checked again. Reloading the entity list replaces the combo rows, and
+			// the selection with them.
+			if (this.cbx_show_all.Checked != this.ib_show_all) // user has just changed 'show all'
 			{
 				if (MessageBox.Show("Really refresh Entity-List? All data will be lost!", "Refresh?",MessageBoxButtons.YesNo) == DialogResult.Yes) 
 				{
@@ -1748,7 +1761,7 @@ namespace DalroRo
 				}
 				else 
 				{
-					// Answering No re-checks the box, so ib_show_all and the list stay as they
+					// Answering No toggles the box back, so ib_show_all and the list stay as they
 					// were.
 					this.cbx_show_all.Checked = !this.cbx_show_all.Checked;
 				}

@@ -37,7 +37,7 @@ namespace DalroRo
 			} 
 		} 
 		
-		string[] ls_extra = { "Quote-Quote Product-quotedetail-quoteid", "SalesOrder-Order Product-salesorderdetail-salesorderid", "Invoice-Invoice Product-invoicedetail-" };
+		string[] ls_extra = { "Quote-Quote Product-quotedetail-quoteid", "SalesOrder-Order Product-salesorderdetail-salesorderid", "Invoice-Invoice Product-invoicedetail-invoiceid" };
 		private Metadata g_md = new Metadata();
 		public string is_fetch = "";
 		private string IstrMSCRMServer =  "";
@@ -121,11 +121,12 @@ namespace DalroRo
 								string txt = node3.Value;
 								if (txt == "main")
 								{
-									
+									XmlNode ev = null;
 									foreach(XmlNode event1 in node2.ChildNodes)
 									{
 										if (event1.Name == "events")
 										{
+											ev = event1;
 											foreach(XmlNode event0 in event1.ChildNodes)
 											{	
 												isevents=true;
@@ -172,9 +173,13 @@ namespace DalroRo
 										}
 									}
 									
-									if (isevents==false)
+									if (isonload==false)
 									{
-										XmlElement ev = doc.CreateElement("events");
+										if (ev == null)
+										{
+											ev = doc.CreateElement("events");
+											node2.AppendChild(ev);
+										}
 										
 										XmlElement ev1 = doc.CreateElement("event");
 										XmlNode onlo2 = doc.CreateNode(XmlNodeType.Attribute,"name","");
@@ -194,7 +199,6 @@ namespace DalroRo
 										ev1.AppendChild(xElem2);
 										ev1.AppendChild(xElem3);
 										ev.AppendChild(ev1);
-										node2.AppendChild(ev);
 										
 									}
 									
@@ -236,8 +240,9 @@ namespace DalroRo
 					PublishXmlResponse respPub = (PublishXmlResponse)Iservice.Execute(reqPub);
 				}
 			}
-			catch(SoapException)
+			catch(SoapException ex)
 			{
+				return ex.Message;
 			}
 			return "";
 			
@@ -397,8 +402,8 @@ namespace DalroRo
 				{
 				SetStateLetterRequest setlsr = new SetStateLetterRequest();
 				setlsr.LetterState = LetterState.Completed;  
-				RegistryKey crm = Registry.LocalMachine.OpenSubKey("Software\\ALVORIA EDV-Systeme\\CRMMailMerge",true);
-					setlsr.LetterStatus = Convert.ToInt32(crm.GetValue("ClosedLetterStatusReason","3"));
+				using (RegistryKey crm = Registry.LocalMachine.OpenSubKey("Software\\ALVORIA EDV-Systeme\\CRMMailMerge",false))
+					setlsr.LetterStatus = Convert.ToInt32(crm == null ? "3" : crm.GetValue("ClosedLetterStatusReason","3"));
 				setlsr.EntityId = letterid;
 				SetStateLetterResponse setletterresponse = (SetStateLetterResponse)Iservice.Execute(setlsr);
 				}

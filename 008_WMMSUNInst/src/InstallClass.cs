@@ -108,6 +108,7 @@ namespace WMMSUNInst
 				try
 				{
 					string CRMServerName = sk1.GetValue("servername").ToString();
+					sk1.Close();
 					// Virdir lesen
 					string templatedir = "";
 
@@ -224,7 +225,8 @@ namespace WMMSUNInst
 											XmlDocument doc = new XmlDocument();
 											//This next line does the main opening of the file...
 											//(well the in-memory version of it anyway)
-											doc.Load(b);
+											try { doc.Load(b); }
+											finally { b.Close(); }
 											
 											XmlNodeList nodeList = doc.GetElementsByTagName("Entity");
 											bool toolbarfound = false;

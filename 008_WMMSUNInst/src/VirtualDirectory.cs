@@ -163,9 +163,13 @@ namespace WMMSUNInst
 
 			try
 			{
-				DirectoryEntry.Exists(LocalPath);
-				// Any property missing or unreadable jumps to the catch. Values already read are
-				// kept and the rest keep their field defaults.
+				// A missing directory jumps to the catch with virdir still null, so CommitChanges
+				// creates it. Any property missing or unreadable jumps there too. Values already
+				// read are kept and the rest keep their field defaults.
+				if (!DirectoryEntry.Exists(LocalPath))
+				{
+					throw new DirectoryNotFoundException(LocalPath);
+				}
 				Init(new DirectoryEntry (LocalPath));
 
 				// These are only valid if the DIRECTORY already exists!

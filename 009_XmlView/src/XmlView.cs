@@ -10,10 +10,10 @@ namespace XmlView
 	{
 		private XmlDocument _xml				= null;
 		/// <summary>
-		/// This value is used until IndentCharacter or Indenting is set, because only those setters
-		/// rebuild it from _indentFormatting and _characters.
+		/// One tab, as _indentFormatting and _characters say, until the IndentCharacter or Indenting
+		/// setter rebuilds it from them.
 		/// </summary>
-		private string		_indentText			= "  ";
+		private string		_indentText			= "\t";
 		private IndentFormatting _indentFormatting = IndentFormatting.Tab;
 		private int			_characters			= 1;
 

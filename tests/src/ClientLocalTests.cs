@@ -25,6 +25,11 @@ namespace Tests
 				// no server listens on this port
 				s.Set(Registry.LocalMachine, "tcpport", new TcpPortFree().Port.ToString());
 				Assert.Equal("10000000-0000-0000-0000-000000000001", new Client("80").getuserid());
+				// switched to local mode after it was built for the server
+				s.Set(Registry.LocalMachine, "uselocalcommunication", "false");
+				Client c = new Client("80");
+				c.LocalCommunication = true;
+				Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
 			}
 		}
 

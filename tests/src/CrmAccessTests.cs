@@ -60,6 +60,11 @@ namespace Tests
 			Assert.Contains("<script><![CDATA[/*BELMETIX.COM Do not change this lines!*/", once);
 			c.f_change_onload();
 			Assert.Equal(once, File.ReadAllText(custom));
+			// a main form with only an onsave event gets its onload event beside it
+			File.WriteAllText(custom, once.Replace("name=\"onload\"", "name=\"onsave\""));
+			c.f_change_onload();
+			Assert.Contains("<event name=\"onsave\"", File.ReadAllText(custom));
+			Assert.Contains("<event name=\"onload\"", File.ReadAllText(custom));
 		}
 
 		[Fact]

@@ -281,6 +281,16 @@ namespace Tests
 			ArrayList msgs = new ArrayList();
 			H.Modal(delegate(Form d) { msgs.Add(H.MessageText(d)); d.Close(); }, delegate { Click(f, "treeView1_DoubleClick"); });
 			Assert.Contains("Name: fullname", (string)msgs[0]);
+			// the mouse over a link that matched no attribute
+			((XmlView.XmlView)H.Get(f, "_xmlView")).Text = "<fetch><entity name='account'><link-entity name='contact' from='x1' to='x1'/></entity></fetch>";
+			Click(f, "button1_Click_1");
+			Assert.Equal("Contact *!NULL!*", tree.Nodes[0].Text);
+			System.Drawing.Rectangle b = tree.Nodes[0].Bounds;
+			H.Call(f, "treeView1_MouseMove", tree, new MouseEventArgs(MouseButtons.None, 0, b.X + 2, b.Y + 2, 0));
+			// text that is not XML gives no tree
+			((XmlView.XmlView)H.Get(f, "_xmlView")).Text = "<fetch><entity name='account'>";
+			Click(f, "button1_Click_1");
+			Assert.Empty(tree.Nodes);
 			f.Close();
 		}
 
@@ -288,22 +298,37 @@ namespace Tests
 		public void D10_ReloadsEntitiesWithoutUnnamedOnes()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
-			((CheckBox)H.Get(f, "cbx_show_all")).Checked = false;
+			CheckBox all = (CheckBox)H.Get(f, "cbx_show_all");
+			all.Checked = false;
 			H.Modal(delegate(Form d) { if (H.MessageText(d) != null) H.Answer(d, DialogResult.Yes); }, delegate { Click(f, "cbx_show_all_Click"); });
 			Assert.False((bool)H.Get(f, "ib_show_all"));
 			DataTable t = Data(f).Tables[0];
 			Assert.DoesNotContain(t.Select(), r => ((string)r["Column1"]).StartsWith("*"));
 			Assert.Contains(t.Select(), r => (string)r["Column2"] == "account");
 
-			// an attribute the list does not show stops the import when the user says so
+			// links and filters import without a question; an attribute the list does not show
+			// stops the import when the user says so
 			Select(f, "account");
 			Assert.DoesNotContain("new_code *", Checks(f).Items.Cast<object>());
 			ArrayList msgs = new ArrayList();
-			((XmlView.XmlView)H.Get(f, "_xmlView")).Text = "<fetch><entity name='account'><attribute name='new_code'/>"
+			XmlView.XmlView v = (XmlView.XmlView)H.Get(f, "_xmlView");
+			v.Text = "<fetch><entity name='account'><attribute name='name'/><link-entity name='contact' from='accountid' to='accountid'/>"
+				+ "<filter type='and'><condition attribute='name' operator='not-null'/></filter></entity></fetch>";
+			H.Modal(delegate(Form d) { msgs.Add(H.MessageText(d)); H.Answer(d, DialogResult.Yes); }, delegate { Click(f, "button2_Click_1"); });
+			Assert.Empty(msgs);
+			Assert.Single(Data(f).Tables[1].Rows);
+			Assert.Single(Data(f).Tables[2].Rows);
+			v.Text = "<fetch><entity name='account'><attribute name='new_code'/>"
 				+ "<link-entity name='contact' from='accountid' to='accountid'/></entity></fetch>";
 			H.Modal(delegate(Form d) { msgs.Add(H.MessageText(d)); H.Answer(d, DialogResult.Yes); }, delegate { Click(f, "button2_Click_1"); });
 			Assert.StartsWith("Could not find the Attribute!", (string)msgs[0]);
 			Assert.Empty(Data(f).Tables[1].Rows);
+
+			// checking the box again brings them back
+			all.Checked = true;
+			H.Modal(delegate(Form d) { if (H.MessageText(d) != null) H.Answer(d, DialogResult.Yes); }, delegate { Click(f, "cbx_show_all_Click"); });
+			Assert.True((bool)H.Get(f, "ib_show_all"));
+			Assert.Contains(Data(f).Tables[0].Select(), r => (string)r["Column1"] == "* activityparty");
 			f.Close();
 		}
 	}

@@ -26,8 +26,8 @@ namespace Tests
 				c.CheckConfiguration(false);
 				RegistryKey k = Registry.LocalMachine.OpenSubKey(root);
 				Assert.Equal("9000", k.GetValue("tcpport"));
-				Assert.Equal("/srv/folder", k.GetValue("path"));
-				Assert.Equal("x", k.OpenSubKey("sub").OpenSubKey("deep").GetValue("level"));
+				Assert.Equal("/Srv/Folder", k.GetValue("path"));
+				Assert.Equal("X", k.OpenSubKey("sub").OpenSubKey("deep").GetValue("level"));
 
 				Registry.LocalMachine.CreateSubKey(root).SetValue("tcpport", "1234");
 				RegConfigurationChecker c2 = new RegConfigurationChecker(RegConfigurationChecker.eHiveBase.HK_LOCAL_MACHINE, root);
@@ -95,7 +95,7 @@ namespace Tests
 		{
 			string d = TempDir();
 			File.WriteAllText(Path.Combine(d, "web.config"),
-				"<configuration><appSettings><add key='UseSPS' value=''/><add key='version' value='3.0'/></appSettings><other/></configuration>");
+				"<configuration><connectionStrings><add name='db' connectionString='x'/></connectionStrings><appSettings><add key='UseSPS' value=''/><add key='version' value='3.0'/></appSettings><other/></configuration>");
 			WebConfigurationChecker w = new WebConfigurationChecker(d);
 			w.AddPreset("usesps", "False");
 			w.AddPreset("version", "9.9");
@@ -103,7 +103,7 @@ namespace Tests
 			w.CheckConfiguration(false);
 			XmlDocument doc = new XmlDocument();
 			doc.Load(Path.Combine(d, "web.config"));
-			Assert.Equal("false", doc.SelectSingleNode("//add[@key='UseSPS']/@value").Value);
+			Assert.Equal("False", doc.SelectSingleNode("//add[@key='UseSPS']/@value").Value);
 			Assert.Equal("3.0", doc.SelectSingleNode("//add[@key='version']/@value").Value);
 			Assert.Equal("appSettings", doc.SelectSingleNode("//add[@key='spsservername']").ParentNode.Name);
 

@@ -123,6 +123,10 @@ namespace Tests
 				Assert.Equal("false", c.f_UseSPS());
 				Assert.Equal("false", c.f_UseSPSforDocuments());
 
+				// without the database value the metabase still serves
+				Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\MSCRMClient", true).DeleteValue("database");
+				Assert.Equal(3, new Offline("80").entities(false).Count);
+
 				data.ExecuteQuery("DELETE FROM systemuser WHERE systemuserid = @p0", "u1");
 				Assert.StartsWith("ERROR: no user", c.getuserid());
 				File.WriteAllText(Path.Combine(folder, "web.config"), File.ReadAllText(Path.Combine(folder, "web.config")).Replace("value=\"3.0\"", "value=\"3.1\""));

@@ -163,6 +163,18 @@ namespace Tests
 			c.ServerName = "localhost";
 			Assert.Equal("localhost", ServerProcess.WrittenSetting("servername", "localhost", true));
 			Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
+
+			// the version check reaches the server's new connection
+			RemoteServer.RemoteServer remote = (RemoteServer.RemoteServer)Activator.GetObject(typeof(RemoteServer.RemoteServer),
+				"tcp://localhost:" + Registry.LocalMachine.OpenSubKey(H.SettingsKey).GetValue("tcpport") + "/RemoteServer");
+			string config = Path.Combine(server.Folder, "web.config"), text = File.ReadAllText(config);
+			Assert.True(remote.IsServerValid());
+			File.WriteAllText(config, text.Replace("value=\"3.0\"", "value=\"9.9\""));
+			Assert.Equal("9.9", c.pingWebServices());
+			Assert.False(remote.IsServerValid());
+			File.WriteAllText(config, text);
+			c.pingWebServices();
+			Assert.True(remote.IsServerValid());
 		}
 
 		[Fact]

@@ -169,7 +169,7 @@ namespace Tests
 				WMMSUNInst.VirtualDirectory created = new WMMSUNInst.VirtualDirectory("Site");
 				created.Path = dir;
 				created.DefaltDoc = "index.aspx";
-				created.CommitChanges(true);
+				created.CommitChanges();
 				Assert.True(Directory.Exists(dir));
 				Assert.Contains("Location=\"/LM/W3SVC/1/ROOT/Site\"", File.ReadAllText(i.Metabase));
 

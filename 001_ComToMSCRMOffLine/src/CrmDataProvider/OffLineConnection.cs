@@ -59,8 +59,8 @@ namespace ComToMSCRMOffLine.CrmDataProvider
             RegistryKey oRK = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\MSCRMClient");
             if (oRK != null)
             {
-                metabaseConnectionString = oRK.GetValue("metabase").ToString();
-                databaseConnectionString = oRK.GetValue("database").ToString();
+                metabaseConnectionString = oRK.GetValue("metabase") as string;
+                databaseConnectionString = oRK.GetValue("database") as string;
 
                 if (databaseConnectionString != null)
                 {
@@ -108,7 +108,7 @@ namespace ComToMSCRMOffLine.CrmDataProvider
                     {
                         ((DPSQLCRM_Provider)databaseConnection).ExecuteScript(sqlOfflineCommand);
                     }
-                    catch { }
+                    catch { return; }
                     
                     RegistryKey optionsKey = Registry.LocalMachine.OpenSubKey("Software\\" + registryRoot + "\\CRMMailMerge", true);
                     if (optionsKey != null)
@@ -151,9 +151,11 @@ namespace ComToMSCRMOffLine.CrmDataProvider
             System.Net.ICredentials cred = CredentialCache.DefaultCredentials;
             Request.Credentials = cred;
 
-            WebResponse Response = Request.GetResponse();
-            StreamReader sr = new StreamReader(Response.GetResponseStream());
-            return sr.ReadToEnd();
+            using (WebResponse Response = Request.GetResponse())
+            using (StreamReader sr = new StreamReader(Response.GetResponseStream()))
+            {
+                return sr.ReadToEnd();
+            }
         }
         public static void GetSyncSQL(){
             iDebug.f_debug("GetSyncSQL SQL Initiating");

@@ -130,6 +130,11 @@ namespace RemoteServer
 					try
 					{
 						commCrm = new CommunicateToMSCRM3("80");
+						// Handlers are attached to each client created here, also after a reset.
+						commCrm.OnLoginChange+=new CommunicateToMSCRM3.LoginChanged(comm_OnLoginChange);
+						commCrm.OnLoginFailed+=new CommunicateToMSCRM3.LoginChanged(comm_OnLoginFailed);
+						commCrm.OnInvalidVersion+= new CommunicateToMSCRM3.VersionEvent(comm_OnInvalidVersion);
+						commCrm.OnValidVersion+= new CommunicateToMSCRM3.VersionEvent(comm_OnValidVersion);
 					}
 					catch(ComToMSCRM.IncompatibleException ex)
 					{
@@ -195,6 +200,7 @@ namespace RemoteServer
 				return "9000";
 			}
 			string strTCPPORT = (string)rk.GetValue("tcpport","9000");
+			rk.Close();
 			return strTCPPORT;
 		}
 
@@ -239,15 +245,6 @@ namespace RemoteServer
 				if (comm == null || !comm.LoginCorrect)
 				{
 					throw new Exception("Can not connect to MS CRM Server");
-				}
-
-				if(comm != null)
-				{
-					// Handlers are attached to the client instance that exists at this moment.
-					comm.OnLoginChange+=new CommunicateToMSCRM3.LoginChanged(comm_OnLoginChange);
-					comm.OnLoginFailed+=new CommunicateToMSCRM3.LoginChanged(comm_OnLoginFailed);
-					comm.OnInvalidVersion+= new CommunicateToMSCRM3.VersionEvent(comm_OnInvalidVersion);
-					comm.OnValidVersion+= new CommunicateToMSCRM3.VersionEvent(comm_OnValidVersion);
 				}
 			}
 
@@ -1461,7 +1458,7 @@ namespace RemoteServer
 
 		public bool IsServerValid()
 		{
-			return invalidServer;
+			return !invalidServer;
 		}
 
 		/// <summary>
@@ -1520,8 +1517,7 @@ namespace RemoteServer
 
 		private static void comm_OnInvalidVersion(string version)
 		{
-			// Set and cleared only by the version events of the client that was subscribed at
-			// registration.
+			// Set and cleared by the version events of the client in use.
 			invalidServer = true;
 		}
 
