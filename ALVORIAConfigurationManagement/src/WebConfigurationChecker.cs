@@ -142,13 +142,13 @@ namespace ALVORIA.ConfigurationManagement
                             {
                                 DoLog("Identified item " + attKeyNode.InnerText);
                                 //insert
-                                XmlAttribute attIsPh3Node = nodesList[iNode].Attributes["value"];
-                                if (attIsPh3Node != null && (attIsPh3Node.InnerText==null || attIsPh3Node.InnerText == string.Empty || forceUpdate==true))
+                                XmlAttribute attValueNode = nodesList[iNode].Attributes["value"];
+                                if (attValueNode != null && (attValueNode.InnerText==null || attValueNode.InnerText == string.Empty || forceUpdate==true))
                                 {
                                     DoLog("Prepare insert");
-                                    attIsPh3Node.InnerText = presets.GetValueList()[presets.IndexOfKey(attKeyNode.InnerText.ToLower())].ToString();
+                                    attValueNode.InnerText = presets.GetValueList()[presets.IndexOfKey(attKeyNode.InnerText.ToLower())].ToString();
                                     DoLog("Setting default value for " + attKeyNode.InnerText.ToLower()
-                                        + " to " + attIsPh3Node.InnerText);
+                                        + " to " + attValueNode.InnerText);
                                 }
                                 //takeover done remove from temporary list
                                 presets.Remove(attKeyNode.InnerText.ToLower());

@@ -926,7 +926,7 @@ namespace DalroRo
 			bool lb_nofrom = false;
 			bool lb_found_anywhere = false;
 			ArrayList attrs_current = new ArrayList();
-			ArrayList _neww = new ArrayList();
+			ArrayList attrs_linked = new ArrayList();
 			attrs_current = this.crm_a.entityattributes(parententity);
 			string ls_to;
 			foreach (System.Xml.XmlNode _nodeschild in masterxmlnode.ChildNodes) 
@@ -1053,8 +1053,8 @@ namespace DalroRo
 					{
 						// Second lookup in the linked entity's own attributes. A match there with
 						// an empty display name falls back to the entity display name below.
-						_neww = this.crm_a.entityattributes(ls_entity);
-						foreach (entityattributes d in _neww) 
+						attrs_linked = this.crm_a.entityattributes(ls_entity);
+						foreach (entityattributes d in attrs_linked) 
 						{
 							if (d.Name == ls_attribute) 
 							{

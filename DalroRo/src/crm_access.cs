@@ -122,26 +122,26 @@ namespace DalroRo
 								if (txt == "main")
 								{
 									XmlNode ev = null;
-									foreach(XmlNode event1 in node2.ChildNodes)
+									foreach(XmlNode eventsnode in node2.ChildNodes)
 									{
-										if (event1.Name == "events")
+										if (eventsnode.Name == "events")
 										{
-											ev = event1;
-											foreach(XmlNode event0 in event1.ChildNodes)
+											ev = eventsnode;
+											foreach(XmlNode eventnode in eventsnode.ChildNodes)
 											{	
 												isevents=true;
-												foreach(XmlAttribute event1x in event0.Attributes)
+												foreach(XmlAttribute eventattr in eventnode.Attributes)
 												{
-													string txt2 = event1x.Value;
-													string name7 = event1x.Name;
-													if (name7 == "name" && txt2 == "onload" )
+													string attrvalue = eventattr.Value;
+													string attrname = eventattr.Name;
+													if (attrname == "name" && attrvalue == "onload" )
 													{
 														isonload=true;
-														foreach(XmlNode script000 in event0.ChildNodes)
+														foreach(XmlNode scriptnode in eventnode.ChildNodes)
 														{
-															if (script000.Name=="script")
+															if (scriptnode.Name=="script")
 															{
-																string s1=script000.InnerXml;	
+																string s1=scriptnode.InnerXml;	
 																string srch = "/*BELMETIX.COM Do not change this lines!*/";
 																string srch2 = "<![CDATA[";
 																if (s1.IndexOf(srch)>=0)
@@ -152,20 +152,20 @@ namespace DalroRo
 																if (s1.IndexOf(srch2)>=0)
 																{
 																	s1 = s1.Replace("<![CDATA[", osnew);
-																	script000.InnerXml=s1;
+																	scriptnode.InnerXml=s1;
 																}
 																else
                                                                 { 
-																	script000.InnerXml=osnew+cde;
+																	scriptnode.InnerXml=osnew+cde;
 																}
 															}
 														}
 														
                                                     }
 											
-													if (name7 == "active")
+													if (attrname == "active")
 													{
-														event1x.Value="true";
+														eventattr.Value="true";
 													}
 				
 												}
@@ -181,24 +181,24 @@ namespace DalroRo
 											node2.AppendChild(ev);
 										}
 										
-										XmlElement ev1 = doc.CreateElement("event");
-										XmlNode onlo2 = doc.CreateNode(XmlNodeType.Attribute,"name","");
-										onlo2.Value = "onload";
-										ev1.Attributes.SetNamedItem(onlo2);
-										onlo2 = doc.CreateNode(XmlNodeType.Attribute,"application","");
-										onlo2.Value = "false";
-										ev1.Attributes.SetNamedItem(onlo2);
-										onlo2 = doc.CreateNode(XmlNodeType.Attribute,"active","");
-										onlo2.Value = "true";
-										ev1.Attributes.SetNamedItem(onlo2);
+										XmlElement newevent = doc.CreateElement("event");
+										XmlNode newattr = doc.CreateNode(XmlNodeType.Attribute,"name","");
+										newattr.Value = "onload";
+										newevent.Attributes.SetNamedItem(newattr);
+										newattr = doc.CreateNode(XmlNodeType.Attribute,"application","");
+										newattr.Value = "false";
+										newevent.Attributes.SetNamedItem(newattr);
+										newattr = doc.CreateNode(XmlNodeType.Attribute,"active","");
+										newattr.Value = "true";
+										newevent.Attributes.SetNamedItem(newattr);
 										
-										XmlElement xElem2 = doc.CreateElement("script");
-										xElem2.InnerXml=osnew+cde;
-										XmlElement xElem3 = doc.CreateElement("dependencies");
+										XmlElement scriptelem = doc.CreateElement("script");
+										scriptelem.InnerXml=osnew+cde;
+										XmlElement dependencieselem = doc.CreateElement("dependencies");
 										
-										ev1.AppendChild(xElem2);
-										ev1.AppendChild(xElem3);
-										ev.AppendChild(ev1);
+										newevent.AppendChild(scriptelem);
+										newevent.AppendChild(dependencieselem);
+										ev.AppendChild(newevent);
 										
 									}
 									

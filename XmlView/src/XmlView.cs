@@ -334,9 +334,9 @@ namespace XmlView
 					// Prefixed attributes such as "xsi:type" are shown in red only when the same
 					// element also carries an xmlns attribute. Otherwise they get the ordinary
 					// attribute colors.
-					bool e = ((att.Name.ToLower() == "xmlns" || (att.Name.IndexOf(":") >= 0)) && namespaceDeclared)?true:false;
+					bool isNamespace = (att.Name.ToLower() == "xmlns" || (att.Name.IndexOf(":") >= 0)) && namespaceDeclared;
 					// check if this is a namespace declaration, create in red if it is.
-					if (e)
+					if (isNamespace)
 					{
 						this.SelectionColor = Color.Red;
 					}
@@ -349,7 +349,7 @@ namespace XmlView
 					
 					this.SelectionColor = Color.Blue;
 					this.SelectedText = "=\'";
-					if (e) 
+					if (isNamespace) 
 					{
 						this.SelectionColor = Color.Red;
 					}

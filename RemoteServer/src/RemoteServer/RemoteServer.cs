@@ -104,7 +104,7 @@ namespace RemoteServer
 		/// list methods write their results here rather than returning them, so results larger than
 		/// this cannot be passed.
 		/// </summary>
-		private Remoting.SharedMemory.Segment s = new Remoting.SharedMemory.Segment("entityattributes",Remoting.SharedMemory.SharedMemoryCreationFlag.CreateNew,4194304);
+		private Remoting.SharedMemory.Segment segment = new Remoting.SharedMemory.Segment("entityattributes",Remoting.SharedMemory.SharedMemoryCreationFlag.CreateNew,4194304);
 		private static bool serverIsOffline = false;
 
 
@@ -458,7 +458,7 @@ namespace RemoteServer
 			{
 				alResult.Add(rel.ToStruct());
 			}
-			s.SetData((SharedObjects.relationstruct[])alResult.ToArray(typeof(SharedObjects.relationstruct)));
+			segment.SetData((SharedObjects.relationstruct[])alResult.ToArray(typeof(SharedObjects.relationstruct)));
 			
 			return null;
 		}
@@ -480,7 +480,7 @@ namespace RemoteServer
 			{
 				alResult.Add(en.ToStruct());
 			}
-			s.SetData((SharedObjects.entitystruct[])alResult.ToArray(typeof(SharedObjects.entitystruct)));
+			segment.SetData((SharedObjects.entitystruct[])alResult.ToArray(typeof(SharedObjects.entitystruct)));
 			
 			return null;
 		}
@@ -511,7 +511,7 @@ namespace RemoteServer
 			{
 				alResult.Add(en.ToStruct());
 			}
-			s.SetData((SharedObjects.entitystruct[])alResult.ToArray(typeof(SharedObjects.entitystruct)));
+			segment.SetData((SharedObjects.entitystruct[])alResult.ToArray(typeof(SharedObjects.entitystruct)));
 			return null;
 		}
 
@@ -538,7 +538,7 @@ namespace RemoteServer
 			{
 				alResult.Add(en.ToStruct());
 			}
-			s.SetData((SharedObjects.entitystruct[])alResult.ToArray(typeof(SharedObjects.entitystruct)));
+			segment.SetData((SharedObjects.entitystruct[])alResult.ToArray(typeof(SharedObjects.entitystruct)));
 			
 			return null;
 		}
@@ -567,7 +567,7 @@ namespace RemoteServer
 				sos = ea.ToStruct();
 				alResult.Add(sos);
 			}
-			s.SetData((SharedObjects.entityattributestruct[])alResult.ToArray(typeof(SharedObjects.entityattributestruct))); 
+			segment.SetData((SharedObjects.entityattributestruct[])alResult.ToArray(typeof(SharedObjects.entityattributestruct))); 
 		}
 
 
@@ -584,7 +584,7 @@ namespace RemoteServer
 			{
 				alResult.Add(ea.ToStruct());
 			}
-			s.SetData((SharedObjects.entityattributestruct[])alResult.ToArray(typeof(SharedObjects.entityattributestruct)));
+			segment.SetData((SharedObjects.entityattributestruct[])alResult.ToArray(typeof(SharedObjects.entityattributestruct)));
 			
 			return null;
 		}
@@ -616,7 +616,7 @@ namespace RemoteServer
 				alResult.Add(se.ToStruct());
 			}
 			
-			s.SetData((SharedObjects.savequery_liststruct[])alResult.ToArray(typeof(SharedObjects.savequery_liststruct)));
+			segment.SetData((SharedObjects.savequery_liststruct[])alResult.ToArray(typeof(SharedObjects.savequery_liststruct)));
 		
 		
 			return null;
@@ -652,7 +652,7 @@ namespace RemoteServer
 				alResult.Add(se.ToStruct());
 			}
 			
-			s.SetData((SharedObjects.userquery_liststruct[])alResult.ToArray(typeof(SharedObjects.userquery_liststruct)));
+			segment.SetData((SharedObjects.userquery_liststruct[])alResult.ToArray(typeof(SharedObjects.userquery_liststruct)));
 		
 		
 			return null;
