@@ -712,7 +712,6 @@ namespace DalroRo
 				}
 			}
 			this.treeView1.ExpandAll();
-			return;
 		}
 
 		private void f_add_2_tree(XmlNode xmlnode, TreeNode parentreenode, int parentnode, string parententity)
@@ -800,14 +799,12 @@ namespace DalroRo
 					f_add_2_tree(_childnode, _linknode, li_newnode, ls_entity);
 				}
 			}
-			return;
 		}
 
 		private void button1_Click(object sender, System.EventArgs e)
 		{
 			this.entitylist = this.crm_a.entities(true);
 			MessageBox.Show("READY");
-			return;
 		}
 
 		private void Load_Entities(bool lb_loadall)
@@ -837,7 +834,6 @@ namespace DalroRo
 				row["Column2"] = current.Name;
 				this.dataSet1.Tables[0].Rows.Add(row);
 			}
-			return;
 		}
 
 		private void DalroRo_Load(object sender, System.EventArgs e)
@@ -876,7 +872,6 @@ namespace DalroRo
 			this.entitylist = this.crm_a.entities(true);
 			this.Load_Entities(this.ib_show_all);
 			_loadingentities.Close();
-			return;
 		}
 
 
@@ -905,7 +900,6 @@ namespace DalroRo
 				}
 				this.treeView1.ExpandAll();
 			}
-			return;
 		}
 
 		/// <summary>
@@ -1133,7 +1127,6 @@ namespace DalroRo
 				// Index 1 is the Result tab.
 				this.tabControl1.SelectedIndex = 1;
 			}
-			return;
 		}
 
 		private void treeView1_Click(object sender, System.EventArgs e)
@@ -1169,8 +1162,6 @@ namespace DalroRo
 			catch 
 			{
 			}
-
-			return;
 		}
 
 		/// <summary>
@@ -1315,7 +1306,6 @@ namespace DalroRo
 			catch 
 			{
 			}
-			return;
 		}
 
 		private void bt_create_Click(object sender, System.EventArgs e)
@@ -1409,7 +1399,6 @@ namespace DalroRo
 					this.checkedListBox1.SetItemChecked(i,false);
 				}
 			}
-			return;
 		}
 
 		private void bt_link_add_Click(object sender, System.EventArgs e)
@@ -1432,8 +1421,6 @@ namespace DalroRo
 				row["Column2"] = linkform.ls_link;
 				this.dataSet1.Tables[1].Rows.Add(row);
 			}
-
-			return;
 		}
 
 		private void bt_link_delete_Click(object sender, System.EventArgs e)
@@ -1445,7 +1432,6 @@ namespace DalroRo
 					DataRow row = this.dataSet1.Tables[1].Rows[this.lb_link.SelectedIndex];
 					this.dataSet1.Tables[1].Rows.Remove(row);
 			}
-			return;
 		}
 
 		private void bt_link_edit_Click(object sender, System.EventArgs e)
@@ -1471,7 +1457,6 @@ namespace DalroRo
 					this.dataSet1.Tables[1].Rows.Add(row2);
 				}
 			}
-			return;
 		}
 
 
@@ -1532,16 +1517,14 @@ namespace DalroRo
 		private void import_fetch(string fetch) 
 		{
 			string  ls_entity = "";
-			string  ls_fetch = "";
 			string  ls_attribute = "";
 			string  ls_type = "";
 			this.dataSet1.Tables[1].Rows.Clear();
 			this.dataSet1.Tables[2].Rows.Clear();
 			try 
 			{
-				ls_fetch = fetch;
 				System.Xml.XmlDocument ld_xtest = new System.Xml.XmlDocument();
-				ld_xtest.Load(new System.IO.StringReader(ls_fetch));
+				ld_xtest.Load(new System.IO.StringReader(fetch));
 				System.Xml.XmlElement _root = ld_xtest.DocumentElement;
 				// Only the first child of the fetch root is read as the main entity.
 				XmlNode _nodes = _root.ChildNodes[0];
@@ -1647,8 +1630,7 @@ namespace DalroRo
 			// With an empty string the view is not reloaded and keeps its previous content.
 			if (s.Length>0) 
 			{
-				System.IO.MemoryStream _stream;
-				_stream = new System.IO.MemoryStream(System.Text.Encoding.Default.GetBytes(s));
+				System.IO.MemoryStream _stream = new System.IO.MemoryStream(System.Text.Encoding.Default.GetBytes(s));
 				try
 				{
 					this._xmlView.LoadXml(_stream);
@@ -1664,8 +1646,7 @@ namespace DalroRo
 		{
 			if (s.Length>0) 
 			{
-				System.IO.MemoryStream _stream;
-				_stream = new System.IO.MemoryStream(System.Text.Encoding.Default.GetBytes(s));
+				System.IO.MemoryStream _stream = new System.IO.MemoryStream(System.Text.Encoding.Default.GetBytes(s));
 				this._xmlViewResult.LoadXml(_stream);
 			}
 		}

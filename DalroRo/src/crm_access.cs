@@ -393,7 +393,7 @@ namespace DalroRo
 					
 				}
 				
-				Guid letterid = (Guid)Iservice.Create(letter);
+				Guid letterid = Iservice.Create(letter);
 				f_createletter = letterid.ToString();
 		
 
@@ -1137,7 +1137,7 @@ namespace DalroRo
 								if(attributeMetadata2.GetType() == typeof(StateAttributeMetadata)) 
 								{
 									StateAttributeMetadata tdmetadata = (StateAttributeMetadata)aMetadata;
-									for(int q = 0; q < ((StateAttributeMetadata)aMetadata).Options.Length; q++)
+									for(int q = 0; q < tdmetadata.Options.Length; q++)
 									{
 										picklist p1 = new picklist();
 										p1.Description = tdmetadata.Options[q].Description.ToString();

@@ -76,8 +76,8 @@ namespace RemoteClient
 			}
 			set
 			{
-				if (localComm) commLocal.ServerName = (string) value;
-				else commRemote.ServerName = (string) value;
+				if (localComm) commLocal.ServerName = value;
+				else commRemote.ServerName = value;
 			}
 		}
 
@@ -118,8 +118,8 @@ namespace RemoteClient
 			}
 			set
 			{
-				if (localComm) commLocal.m2mExtraEntityfromDoc = (string ) value;
-				else commRemote.m2mExtraEntityfromDoc = (string ) value;
+				if (localComm) commLocal.m2mExtraEntityfromDoc = value;
+				else commRemote.m2mExtraEntityfromDoc = value;
 			}
 		}
 		public string MoreContactsfromDoc
@@ -131,8 +131,8 @@ namespace RemoteClient
 			}
 			set
 			{
-				if (localComm) commLocal.MoreContactsfromDoc   = (string ) value;
-				else commRemote.MoreContactsfromDoc   = (string ) value;
+				if (localComm) commLocal.MoreContactsfromDoc   = value;
+				else commRemote.MoreContactsfromDoc   = value;
 			}
 		}
 
@@ -145,8 +145,8 @@ namespace RemoteClient
 			}
 			set
 			{
-				if (localComm) commLocal.MoreContactsTablesfromDoc   = (string ) value;
-				else commRemote.MoreContactsTablesfromDoc   = (string ) value;
+				if (localComm) commLocal.MoreContactsTablesfromDoc   = value;
+				else commRemote.MoreContactsTablesfromDoc   = value;
 			}
 		}
 

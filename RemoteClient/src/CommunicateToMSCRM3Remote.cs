@@ -74,8 +74,7 @@ namespace RemoteClient
 		/// </summary>
 		public string  getuserid() {
 			try {
-				string retValue = rc.RemoteService.getuserid() ;
-				return retValue ;
+				return rc.RemoteService.getuserid() ;
 			}
 			catch(System.Exception ex)
 			{

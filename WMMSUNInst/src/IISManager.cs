@@ -59,7 +59,7 @@ namespace WMMSUNInst
 				DirectoryEntry newVirDir = root.Children.Add(nameDirectory, VirDirSchemaName);
 				//Set properties 
                 newVirDir.Properties["Path"].Value = realPath;
-				newVirDir.Invoke("AppCreate", (object)true);
+				newVirDir.Invoke("AppCreate", true);
 				try
 				{
 					// A failure to set AccessScript is ignored, so the directory is still

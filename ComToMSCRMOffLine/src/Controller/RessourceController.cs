@@ -17,14 +17,12 @@ namespace ComToMSCRMOffLine.Controller
         public static string GetString(string strName)
         {
             // Returns null when no resource has this name.
-            string strResult = rm.GetString(strName);
-            return strResult;
+            return rm.GetString(strName);
         }
         public static System.Drawing.Image GetImage(string strName)
         {
             // Throws if the named resource exists but is not an image.
-            System.Drawing.Image imgResult = (System.Drawing.Image)rm.GetObject(strName);
-            return imgResult;
+            return (System.Drawing.Image)rm.GetObject(strName);
         }
 
     }

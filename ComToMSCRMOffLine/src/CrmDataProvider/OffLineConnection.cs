@@ -148,8 +148,7 @@ namespace ComToMSCRMOffLine.CrmDataProvider
         {
             WebRequest Request = WebRequest.Create(inLocation);
             // We are going to set the Credentials to DefaultCredentials
-            System.Net.ICredentials cred = CredentialCache.DefaultCredentials;
-            Request.Credentials = cred;
+            Request.Credentials = CredentialCache.DefaultCredentials;
 
             using (WebResponse Response = Request.GetResponse())
             using (StreamReader sr = new StreamReader(Response.GetResponseStream()))

@@ -561,11 +561,9 @@ namespace RemoteServer
 			}
 			
 			ArrayList alResult = new ArrayList();
-			SharedObjects.entityattributestruct sos;
 			foreach (SharedObjects.entityattributes ea in al)
 			{
-				sos = ea.ToStruct();
-				alResult.Add(sos);
+				alResult.Add(ea.ToStruct());
 			}
 			segment.SetData((SharedObjects.entityattributestruct[])alResult.ToArray(typeof(SharedObjects.entityattributestruct))); 
 		}

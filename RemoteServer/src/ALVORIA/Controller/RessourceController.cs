@@ -15,8 +15,7 @@ namespace ALVORIA.Controller
 		/// </summary>
 		public static string GetString(string strName)
 		{
-			string strRes = rm.GetString(strName);
-			return strRes;
+			return rm.GetString(strName);
 		}
 
 		/// <summary>
