@@ -17,7 +17,7 @@ namespace Tests
 		const string Adventure = "30000000-0000-0000-0000-000000000001";
 
 		[Fact]
-		public void R14_LocalModeRunsInProcess()
+		public void LocalModeRunsInProcess()
 		{
 			string folder;
 			using (H.Settings s = H.NewServer("localhost", "true", out folder))
@@ -57,7 +57,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R8_Notes()
+		public void Notes()
 		{
 			string folder;
 			using (H.NewServer("localhost", "true", out folder))
@@ -81,7 +81,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R9_FreeDocuments()
+		public void FreeDocuments()
 		{
 			string folder;
 			using (H.NewServer("localhost", "true", out folder))
@@ -98,7 +98,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R10_TemplateFoldersAndFiles()
+		public void TemplateFoldersAndFiles()
 		{
 			string folder;
 			using (H.NewServer("localhost", "true", out folder))
@@ -118,7 +118,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R11_SharePoint()
+		public void SharePoint()
 		{
 			string folder;
 			using (H.NewServer("localhost", "true", out folder))
@@ -151,7 +151,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R12_Settings()
+		public void Settings()
 		{
 			string folder;
 			using (H.NewServer("localhost", "true", out folder))
@@ -169,7 +169,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R13_ErrorsAreShown()
+		public void ErrorsAreShown()
 		{
 			string folder;
 			using (H.NewServer("localhost", "true", out folder))
@@ -192,7 +192,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R15_ConvertDateTime()
+		public void ConvertDateTime()
 		{
 			DateTime t = new DateTime(2024, 3, 5, 14, 7, 9);
 			Assert.Equal("2024-03-05T14:07:09", Client.ConvertDateTime(t).Value);

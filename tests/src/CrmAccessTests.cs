@@ -20,7 +20,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void C1_OtherCallsWorkOnTheServer()
+		public void OtherCallsWorkOnTheServer()
 		{
 			string records;
 			crm_access c = Connect(out records);

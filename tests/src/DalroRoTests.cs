@@ -34,7 +34,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D1_SignsInAndLoadsEntities()
+		public void SignsInAndLoadsEntities()
 		{
 			ArrayList msgs = new ArrayList();
 			DalroRo.DalroRo f = Start("localhost", msgs);
@@ -87,7 +87,7 @@ namespace Tests
 		const string ContactLink = "    <link-entity name='contact' from='accountid' to='accountid'>\r\n      <attribute name='fullname'/>\r\n    </link-entity>\r\n";
 
 		[Fact]
-		public void D2_PickingAnEntityFillsTheAttributeList()
+		public void PickingAnEntityFillsTheAttributeList()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			Select(f, "account");
@@ -102,7 +102,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D3_GeneratesFetchWithLinksAndFilters()
+		public void GeneratesFetchWithLinksAndFilters()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			Select(f, "account");
@@ -128,7 +128,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D4_AddsEditsAndDeletesALink()
+		public void AddsEditsAndDeletesALink()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			Select(f, "account");
@@ -163,7 +163,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D5_AddsEditsAndDeletesAFilter()
+		public void AddsEditsAndDeletesAFilter()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			Select(f, "account");
@@ -204,7 +204,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D6_ExecutesTheFetchAndShowsTheResult()
+		public void ExecutesTheFetchAndShowsTheResult()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			Select(f, "account");
@@ -219,7 +219,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D7_SavesAndLoadsTheFetch()
+		public void SavesAndLoadsTheFetch()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			Select(f, "account");
@@ -239,7 +239,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D8_ImportsTypedFetchAndFormatsIt()
+		public void ImportsTypedFetchAndFormatsIt()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			XmlView.XmlView v = (XmlView.XmlView)H.Get(f, "_xmlView");
@@ -264,7 +264,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D9_GeneratesTreeAndShowsNodeDetails()
+		public void GeneratesTreeAndShowsNodeDetails()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			Select(f, "account");
@@ -295,7 +295,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void D10_ReloadsEntitiesWithoutUnnamedOnes()
+		public void ReloadsEntitiesWithoutUnnamedOnes()
 		{
 			DalroRo.DalroRo f = Start("localhost", new ArrayList());
 			CheckBox all = (CheckBox)H.Get(f, "cbx_show_all");

@@ -14,7 +14,7 @@ namespace Tests
 		static string NewKey() { return "Software\\TestsCfg" + Guid.NewGuid().ToString("N"); }
 
 		[Fact]
-		public void L1_RegConfigurationCheckerWritesMissingPresets()
+		public void RegConfigurationCheckerWritesMissingPresets()
 		{
 			string root = NewKey();
 			try
@@ -54,7 +54,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void L2_RegistryControllerReadsAndWrites()
+		public void RegistryControllerReadsAndWrites()
 		{
 			string path = NewKey();
 			Exception seen = null;
@@ -91,7 +91,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void L3_WebConfigurationCheckerSetsEmptyOrMissingSettings()
+		public void WebConfigurationCheckerSetsEmptyOrMissingSettings()
 		{
 			string d = TempDir();
 			File.WriteAllText(Path.Combine(d, "web.config"),
@@ -128,7 +128,7 @@ namespace Tests
 	public class SharedObjectsTests
 	{
 		[Fact]
-		public void L4_StructRoundTrips()
+		public void StructRoundTrips()
 		{
 			entity e = new entity();
 			e.Name = "account"; e.Displayname = "Account"; e.PrimaryKey = "accountid"; e.ObjectTypeCode = "1";
@@ -171,7 +171,7 @@ namespace Tests
 	public class DistillAndViewTests
 	{
 		[Fact]
-		public void L5_DistillTurnsPostScriptIntoPdf()
+		public void DistillTurnsPostScriptIntoPdf()
 		{
 			string d = Path.Combine(Path.GetTempPath(), "ps" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(d);
@@ -183,7 +183,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void X1_XmlViewRendersDocument()
+		public void XmlViewRendersDocument()
 		{
 			XmlView.XmlView v = new XmlView.XmlView();
 			v.IndentCharacter = XmlView.XmlView.IndentFormatting.Space;

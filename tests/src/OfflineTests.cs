@@ -56,7 +56,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void O2_OfflineListsComeFromTheLocalStore()
+		public void OfflineListsComeFromTheLocalStore()
 		{
 			string folder;
 			using (H.Settings s = H.NewServer("localhost", "false", out folder))
@@ -83,7 +83,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void O3_OfflineQueriesRunOverTheLocalStore()
+		public void OfflineQueriesRunOverTheLocalStore()
 		{
 			string folder;
 			using (H.Settings s = H.NewServer("localhost", "false", out folder))
@@ -103,7 +103,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void O4_OfflineUserAndSettings()
+		public void OfflineUserAndSettings()
 		{
 			string folder;
 			using (H.Settings s = H.NewServer("crm1", "false", out folder))

@@ -101,7 +101,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R1_ServerStartsOnline()
+		public void ServerStartsOnline()
 		{
 			Assert.Contains("RemoteServer ready", server.Text);
 			Assert.Equal("true", ServerProcess.WrittenSetting("offlineenabled", "true"));
@@ -112,7 +112,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R2_ListsComeThroughSharedMemory()
+		public void ListsComeThroughSharedMemory()
 		{
 			Client c = new Client("80");
 			Assert.Contains(c.entities(true).Cast<entity>(), e => e.Name == "businessunit");
@@ -132,7 +132,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R3_QueriesRunOnTheServer()
+		public void QueriesRunOnTheServer()
 		{
 			Client c = new Client("80");
 			string cols = "<columns><column>name</column></columns>";
@@ -145,7 +145,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R4_UserAndServer()
+		public void UserAndServer()
 		{
 			Client c = new Client("80");
 			Assert.Equal("10000000-0000-0000-0000-000000000001", c.getuserid());
@@ -178,7 +178,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R5_DocumentPropertiesAreKeptByTheServer()
+		public void DocumentPropertiesAreKeptByTheServer()
 		{
 			Client c = new Client("80");
 			c.m2mExtraEntityfromDoc = "campaign";
@@ -191,7 +191,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R6_LicenceCountIsCachedByTheServer()
+		public void LicenceCountIsCachedByTheServer()
 		{
 			Client c = new Client("80");
 			string bu = "";
@@ -205,7 +205,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void R7_ActivitiesOnTheServer()
+		public void ActivitiesOnTheServer()
 		{
 			Client c = new Client("80");
 			string doc = Path.Combine(server.Folder, "letter.doc");
@@ -253,7 +253,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void O1_ServerStartsOffline()
+		public void ServerStartsOffline()
 		{
 			using (ServerProcess s = ServerProcess.Started("localhost", true))
 			{

@@ -92,7 +92,7 @@ namespace Tests
 	public class UninstallTests
 	{
 		[Fact]
-		public void W1_UnInstallRemovesTheAddOn()
+		public void UnInstallRemovesTheAddOn()
 		{
 			using (Installed i = new Installed())
 			{
@@ -114,7 +114,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void W2_CleanupDeletesSettingsAndWebConfig()
+		public void CleanupDeletesSettingsAndWebConfig()
 		{
 			using (Installed i = new Installed())
 			{
@@ -129,7 +129,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void W6_ConfigProgramBlanksSharePointSettings()
+		public void ConfigProgramBlanksSharePointSettings()
 		{
 			using (Installed i = new Installed())
 			{
@@ -147,7 +147,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void W3_CreatesAVirtualDirectory()
+		public void CreatesAVirtualDirectory()
 		{
 			using (Installed i = new Installed())
 			{
@@ -161,7 +161,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void W4_VirtualDirectoryIsCreatedChangedAndDeleted()
+		public void VirtualDirectoryIsCreatedChangedAndDeleted()
 		{
 			using (Installed i = new Installed())
 			{
@@ -186,7 +186,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void W5_MimeTypeIsAddedOnlyWhenMissing()
+		public void MimeTypeIsAddedOnlyWhenMissing()
 		{
 			using (Installed i = new Installed())
 			{
