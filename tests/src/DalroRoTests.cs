@@ -226,7 +226,10 @@ namespace Tests
 			Check(f, "name");
 			AddRow(f, 1, "contact", ContactLink);
 			Click(f, "bt_create_Click");
-			string file = Path.Combine(H.Dir(), "fetch.xml");
+			string dir = H.Dir();
+			// Mono's file dialog falls back to XDG_DESKTOP_DIR when the folder it remembers is gone; a missing one opens a message box that hangs the test
+			Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", dir);
+			string file = Path.Combine(dir, "fetch.xml");
 			H.Modal(delegate(Form d) { H.ChooseFile(d, file); }, delegate { Click(f, "bt_save_Click"); });
 			Assert.Contains("<entity name='account'>", File.ReadAllText(file));
 			Select(f, "contact");
