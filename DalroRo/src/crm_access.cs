@@ -97,7 +97,6 @@ namespace DalroRo
 				XmlNodeList formneu = doc.GetElementsByTagName("forms");
 				bool isonload = false;
 				bool isscript = false;
-				bool isevents = false;
 				string osnew = "<![CDATA[/*BELMETIX.COM Do not change this lines!*/\n" +
 								"if (window.location.search.match(/outgoing=false/))\n" +
 								"{\n" +
@@ -129,7 +128,6 @@ namespace DalroRo
 											ev = eventsnode;
 											foreach(XmlNode eventnode in eventsnode.ChildNodes)
 											{	
-												isevents=true;
 												foreach(XmlAttribute eventattr in eventnode.Attributes)
 												{
 													string attrvalue = eventattr.Value;

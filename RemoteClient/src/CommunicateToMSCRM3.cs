@@ -57,13 +57,10 @@ namespace RemoteClient
 			}
 			catch{}
 			
-			// One of commLocal and commRemote is created here, and every member below branches on
-			// localComm to pick it. Setting LocalCommunication later creates the other one.
+			// The LocalCommunication setter creates one of commLocal and commRemote here, and every
+			// member below branches on localComm to pick it. Setting it later creates the other one.
 			port = ls_port;
-			if (localComm)
-				commLocal = new ComToMSCRM.CommunicateToMSCRM3(ls_port);
-			else
-				commRemote = new CommunicateToMSCRM3Remote(ls_port,rc);
+			LocalCommunication = localComm;
 
 		}
 
